@@ -1,0 +1,22 @@
+using UnityEngine;
+
+[RequireComponent(typeof(UIButton))]
+public class PauseButton : MonoBehaviour
+{
+	/// <summary>
+	/// Toggles the pause state and labels the button with the action a click will do next.
+	/// </summary>
+	void OnClick () {
+		TimeManager.Paused = !TimeManager.Paused;
+
+		UILabel l = GetComponentInChildren<UILabel>();
+
+		if(TimeManager.Paused)
+		{
+			l.text = "RESUME";
+		}else
+		{
+			l.text = "PAUSE";
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace TickLogic
+{
+    /// <summary>
+    /// A marker type with no behaviour of its own.
+    /// </summary>
+    public class FrostEffect : UnitEffect
+    {
+    }
+}

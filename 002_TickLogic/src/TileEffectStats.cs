@@ -1,0 +1,7 @@
+namespace TickLogic
+{
+    public class TileEffectStats : EffectStats
+    {
+        public bool Impassable;
+    }
+}
