@@ -98,7 +98,7 @@ public class AbilityGrid : MonoBehaviour {
 		
 		
 		if (!playsAnimations) { return; }
-		Unit unit = ArmyManagement.Instance.SelectedUnit;
+		Unit unit = ArmyManagementInventoryManager.Instance.SelectedUnit;
 		// Animation plays only when the selected unit is in the grid's unit list. The tile at the
 		// same index holds its model.
 		int unitIndex = TileGrid.Instance.Units.IndexOf(unit);
@@ -108,16 +108,16 @@ public class AbilityGrid : MonoBehaviour {
 			// The slot index picks the animation: run, atk, util, main.
 			switch (index) {
 			case 0:
-				animController.PlayAnimation("run");
+				animController.PlayAnimation(AnimationController.AnimationType.run);
 				break;
 			case 1:
-				animController.PlayAnimation("atk");
+				animController.PlayAnimation(AnimationController.AnimationType.atk);
 				break;
 			case 2:
-				animController.PlayAnimation("util");
+				animController.PlayAnimation(AnimationController.AnimationType.util);
 				break;
 			case 3:
-				animController.PlayAnimation("main");
+				animController.PlayAnimation(AnimationController.AnimationType.main);
 				break;
 			default:
 				Debug.LogError("Invalid sprite index");

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using UI;
+using static UI;
 
 using TickLogic;
 using TickShared;
@@ -89,7 +89,7 @@ public class AiDebugger : MonoBehaviour
             return;
         }
 
-        Player player = GameModel.Instance.LocalGame.GetPlayer(attributes.PlayerId);
+        TickLogic.Player player = GameModel.Instance.LocalGame.GetPlayer(attributes.PlayerId);
 
         if (player.AiCommander == null)
         {

@@ -12,6 +12,8 @@ public class ArmyManagement : MonoBehaviour {
 	public static TickApi.RetrieveInventoryResponse Inventory;
 
 	public delegate void InventoryChangedDelegate();
+	public delegate void AbilityClickedDelegate(TickShared.ClientAbilityStats ability);
+	public event AbilityClickedDelegate AbilityClicked;
 
 	private static readonly Vector2 kCameraVanishingPoint = new Vector2(0.06f, 0f);
 
@@ -29,6 +31,12 @@ public class ArmyManagement : MonoBehaviour {
 
 	public bool HasStarted {
 		get { return _hasStarted; }
+	}
+
+	public void RaiseAbilityClicked(TickShared.ClientAbilityStats ability) {
+		if (AbilityClicked != null) {
+			AbilityClicked(ability);
+		}
 	}
 
 	protected virtual void Awake() {
@@ -58,7 +66,7 @@ public class ArmyManagement : MonoBehaviour {
 		}
 
 		// Multi-touch is off so one finger drives drag and select on the grid.
-		UI.UICamera.allowMultiTouch = false;
+		UICamera.allowMultiTouch = false;
 		ClientVersion.CheckForcedUpdate();
 
 		Analytics.SendEvent("Manage Army");

@@ -111,7 +111,7 @@ public class CampaignManager : MonoBehaviour
     {
         if (frame.ApiModule == TickApi.ServerOutbound.ApiModuleEnum.TickCampaign)
         {
-            if (frame.TickCampaign.Response == TickApi.TickCampaign.ResponseEnum.RetrieveStatus)
+            if (frame.TickCampaign.Response == TickApi.TickCampaignResponse.ResponseEnum.RetrieveStatus)
             {
                 UpdateMissionResults(frame.TickCampaign.RetrieveStatus.MissionResults);
             }

@@ -84,7 +84,7 @@ public class CampaignOverlay : MonoBehaviour
 		// 50, qp 0 gives "REWARD: [ep_icon]50".
 		string qpText = qpReward > 0 ? "  +  [qp_icon]" + qpReward : string.Empty;
 		overlay._bpRewardLabel.text = (isVictory ? "REWARD: " : string.Empty) + string.Format("[ep_icon]{0}", bpReward) + qpText;
-		overlay._scoreScreenInfo = MainGameAnalytics.CreateScoreScreenInfo (gameResult, bpReward, qpReward, stars);
+		overlay._scoreScreenInfo = MainGameAnalytics.CreateScoreScreenInfo (new TickApi.MatchRecordedResponse { Result = gameResult }, bpReward, qpReward, stars);
 		// Enables clicks only after the score info is set, so Continue never passes a null
 		// summary.
 		overlay._clickable = true;
@@ -119,7 +119,7 @@ public class CampaignOverlay : MonoBehaviour
 		}
 		else if(clickedObject == _continueButton)
 		{
-            	ArmyManagementSceneInfo sceneInfo = new ArmyManagementSceneInfo(ArmyManagement.Page.ScoreScreen, false, _scoreScreenInfo);
+            	ArmyManagementSceneInfo sceneInfo = new ArmyManagementSceneInfo(ArmyManagementPageControl.Page.ScoreScreen, false, _scoreScreenInfo);
             	SceneManager.TransitionToArmyManagement(sceneInfo);
 		}
 	}

@@ -36,7 +36,7 @@ public class DebugScenesMenu : OverlayPage {
 			Destroy(gameObject);
 		} else if (clickedObject == _debugModeButton) {
 			// Debug mode enters the main game with no match data, only the debug flag set.
-			MainGameSceneInfo gameInfo = new MainGameSceneInfo(null);
+			MainGameSceneInfo gameInfo = new MainGameSceneInfo(null, null, null, MainGameSceneInfo.Type.Battle, 0);
 			gameInfo.IsDebugMode = true;
 			SceneManager.TransitionToMainGame(gameInfo);
 			Destroy(gameObject);

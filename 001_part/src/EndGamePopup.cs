@@ -84,7 +84,7 @@ public class EndGamePopup : MonoBehaviour
 
 	public void TransitionToScoreScreen()
 	{
-		ArmyManagementSceneInfo info = new ArmyManagementSceneInfo(ArmyManagementPageControl.Page.ScoreScreen, isIntro: false, _scoreScreenInfo);
+		ArmyManagementSceneInfo info = new ArmyManagementSceneInfo(ArmyManagementPageControl.Page.ScoreScreen, doIntro: false, _scoreScreenInfo);
 		SceneManager.TransitionToArmyManagement(info);
 	}
 
@@ -396,7 +396,7 @@ public class EndGamePopup : MonoBehaviour
 					ToastManager.ShowMessage("notification_error_img", "toast_start_mission_missing_prereq");
 					break;
 				}
-				ArmyManagementSceneInfo info = new ArmyManagementSceneInfo(ArmyManagementPageControl.Page.Play, isIntro: false);
+				ArmyManagementSceneInfo info = new ArmyManagementSceneInfo(ArmyManagementPageControl.Page.Play, doIntro: false, null);
 				SceneManager.TransitionToArmyManagement(info);
 			}
 		}

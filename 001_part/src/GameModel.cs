@@ -13,6 +13,7 @@ using LitJson;
 using JsonFx.Json;
 using TickApi;
 using Path = System.IO.Path;
+using WaitForSeconds = UnityEngine.WaitForSeconds;
 
 public class GameModel : MonoBehaviour {
     /// <summary>

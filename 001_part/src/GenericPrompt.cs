@@ -19,7 +19,7 @@ public class GenericPrompt : OverlayPage
     /// Builds a prompt with one button, or with two when secondConfirm is given. Returns null when
     /// there is no UI camera. The caller has to push the page onto an overlay.
     /// </summary>
-    public static GenericPrompt Create(string title, string message, string confirm, PromptCallbackDelegate callback, string secondConfirm = "", PromptCallbackDelegate secondCallback = null)
+    public static GenericPrompt Create(string title, string message, string confirm, PromptCallbackDelegate callback = null, string secondConfirm = "", PromptCallbackDelegate secondCallback = null)
     {
         // Make sure camera exists
         UICamera uiCamera = UI.UICamera;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using UI;
+using static UI;
 
 /// <summary>
 /// Routes NGUI press events into per-finger TouchInstances and feeds touches no gesture has claimed

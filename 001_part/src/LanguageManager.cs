@@ -68,6 +68,9 @@ public class LanguageManager : MonoBehaviour
     protected virtual void Awake()
     {
         _instance = this;
+        UILabel.NewFormat = (key, args) => new LanguageFormat(key, args);
+        UILabel.Formatter = (format, uppercase) => ((LanguageFormat)format).FormattedString(uppercase);
+        UILabel.FontFor = ActiveFont;
         SelectLanguage();
     }
 

@@ -30,7 +30,10 @@ public class Logging
         MatchManager,
         Mocker,
         Notifications,
-        Markers
+        Markers,
+        Runtime,
+        Game,
+        Resource
     }
 
     public enum Severity
@@ -43,6 +46,7 @@ public class Logging
     private static bool[] categoryEnabled;
     private static bool initialized;
     private static StreamWriter file;
+    private static TickLogic.ILoggingQueue queue;
 
     public static int NumCategories
     {
@@ -94,6 +98,10 @@ public class Logging
         {
             string utcDate = DateTime.UtcNow.ToString("s");
             var formattedMessage = string.Format("[{0} : {1}] {2}", utcDate, category, message);
+            if (queue != null)
+            {
+                queue.Add(formattedMessage);
+            }
 
             switch (severity)
             {
@@ -140,6 +148,20 @@ public class Logging
         {
             Log(Severity.Debug, category, message);
         }
+    }
+
+    [Conditional("DEVELOPMENT")]
+    public static void LogInfo(Category category, string message)
+    {
+        Log(Severity.Debug, category, message);
+    }
+
+    /// <summary>
+    /// Every message that passes the severity filter is also added to the queue.
+    /// </summary>
+    public static void ConfigureLogging(TickLogic.ILoggingQueue loggingQueue)
+    {
+        queue = loggingQueue;
     }
 
     public static void InsertMarker()

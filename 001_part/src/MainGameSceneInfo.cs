@@ -10,7 +10,8 @@ public class MainGameSceneInfo
         AiBattle,
         TutorialBattle,
         CampaignTutorial,
-        AiVersusAi
+        AiVersusAi,
+        TutorialCinematic
     }
 
     /// <summary>

@@ -11,6 +11,7 @@ using WebSocketSharp.Net;
 using WebSocketSharp.Server;
 using TextAsset = UnityEngine.TextAsset;
 using TimeSpan = System.TimeSpan;
+using WaitForSeconds = UnityEngine.WaitForSeconds;
 
 /// <summary>
 /// Stands in for a real socket: every request is answered locally after a short delay, and a local
@@ -391,7 +392,7 @@ public class MockWebsocketBehaviour : WebSocketBehaviour
 	{
 		switch (message.TickReferee.Function)
 		{
-			case TickRefereeInboundFunction.IncomingGameUpdate:
+			case TickReferee.FunctionEnum.IncomingGameUpdate:
 			{
 				var update = IncomingGameUpdate.Deserialize(message.TickReferee.IncomingGameUpdate);
 				var wrappedUpdate = new WrappedIncomingGameUpdate();
@@ -439,9 +440,11 @@ public class MockWebsocketBehaviour : WebSocketBehaviour
 				response.TickManager.RetrieveStats = new RetrieveStatsResponse();
 				response.TickManager.RetrieveStats.Bp = 1337;
 				response.TickManager.RetrieveStats.Qp = 7331;
-				response.TickManager.RetrieveStats.Wins = 0;
-				response.TickManager.RetrieveStats.Losses = 0;
-				response.TickManager.RetrieveStats.Draws = 0;
+				response.TickManager.RetrieveStats.Pvp = new WinLossDraw();
+				response.TickManager.RetrieveStats.Ai = new WinLossDraw();
+				response.TickManager.RetrieveStats.Campaign = new WinLossDraw();
+				response.TickManager.RetrieveStats.TournamentPoints = new TournamentPoints();
+				response.TickManager.RetrieveStats.Elo = new UserElo();
 				OutputMessageAfterDelay(response);
 				break;
 			default:
@@ -736,11 +739,11 @@ public class MockWebsocketBehaviour : WebSocketBehaviour
 		_updateQueue.WriteInput(wrappedReportLoad);
 	}
 
-	private List<Unit> CreateMockUnits()
+	private List<TickApi.Unit> CreateMockUnits()
 	{
 		// The same six units serve as the mock inventory and as both players' starting armies.
 		var unitTypes = new[] {"squire", "tinker", "ghoul", "vagabond", "apprentice", "wilder"};
-		var units = new List<Unit>(Array.ConvertAll (unitTypes, new Converter<string, Unit>((unitName)=>{
+		var units = new List<TickApi.Unit>(Array.ConvertAll (unitTypes, new Converter<string, TickApi.Unit>((unitName)=>{
 			return new TickApi.Unit() {UnitId = unitName};
 		})));
 		return units;
@@ -751,7 +754,7 @@ public class MockWebsocketBehaviour : WebSocketBehaviour
 		var serverOutbound = new ServerOutbound();
 		serverOutbound.ApiModule = ServerOutbound.ApiModuleEnum.TickReferee;
 		serverOutbound.TickReferee = new TickRefereeResponse();
-		serverOutbound.TickReferee.Response = TickRefereeResponse.ResponseEnum.WrappedOutgoingGameUpdate;
+		serverOutbound.TickReferee.Response = TickReferee.ResponseEnum.NewFrame;
 		serverOutbound.TickReferee.WrappedOutgoingGameUpdate = WrappedOutgoingGameUpdate.SerializeToBytes(wrappedOutgoing);
 		return serverOutbound;
 	}

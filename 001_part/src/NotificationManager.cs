@@ -125,7 +125,7 @@ public abstract class NotificationManager : MonoBehaviour
         // NEW USERS: Hold off until we've done the sign up flow and tutorial.
         // OLD USERS: Now that the tutorial is done, hold off until it's been confirmed.
         // Distinguish old users by checking battle 1.  Everyone will have it now that the skip button has been removed.
-        if(MatchManager.MatchState != MatchManager.State.None)
+        if(MatchManager.MatchState != MatchManager.MatchStateEnum.Ready)
             return;
         if(!tutorialDone)
             return;

@@ -24,7 +24,7 @@ public class OverlayManager : MonoBehaviour
 		}
 	}
 
-	public static Overlay PushOverlay(Overlay overlay, OverlayPage firstPage, float depthOffset, bool fade = true)
+	public static Overlay PushOverlay(Overlay overlay, OverlayPage firstPage, float depthOffset = 0f, bool fade = true)
 	{
 		// Deactivates the covered overlay so its buttons and pages ignore input until it is on top
 		// again.
@@ -53,7 +53,7 @@ public class OverlayManager : MonoBehaviour
 	/// A standalone overlay lives under the UI camera, outside the stack, and removes itself in
 	/// Close without touching the manager.
 	/// </summary>
-	public static Overlay CreateStandalone(Overlay overlay, OverlayPage firstPage, float depthOffset)
+	public static Overlay CreateStandalone(Overlay overlay, OverlayPage firstPage, float depthOffset = 0f)
 	{
 		overlay.transform.parent = UI.UICamera.transform;
 		overlay.transform.localPosition = Vector3.zero;

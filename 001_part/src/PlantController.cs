@@ -1,5 +1,6 @@
 using UnityEngine;
 using TickShared;
+using Animation = UnityEngine.Animation;
 
 /// <summary>
 /// Plays plant animations, spawned effects and sounds in response to events raised by an Effect on

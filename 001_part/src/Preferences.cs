@@ -646,6 +646,24 @@ public class Preferences
         set { PlayerPrefs.SetInt("upgrade_tutorial_finished", value ? 1 : 0); }
     }
 
+    public static bool TutorialBattle2Finished
+    {
+        get { return PlayerPrefs.GetInt("tutorial_battle_2_finished", 0) > 0; }
+        set { PlayerPrefs.SetInt("tutorial_battle_2_finished", value ? 1 : 0); }
+    }
+
+    public static bool TutorialBattle3Finished
+    {
+        get { return PlayerPrefs.GetInt("tutorial_battle_3_finished", 0) > 0; }
+        set { PlayerPrefs.SetInt("tutorial_battle_3_finished", value ? 1 : 0); }
+    }
+
+    public static bool TutorialCinematicFinished
+    {
+        get { return PlayerPrefs.GetInt("tutorial_cinematic_finished", 0) > 0; }
+        set { PlayerPrefs.SetInt("tutorial_cinematic_finished", value ? 1 : 0); }
+    }
+
     public static string AnalyticsIdentifier
     {
         get { return PlayerPrefs.GetString("analytics_identifier", string.Empty); }

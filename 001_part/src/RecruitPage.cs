@@ -29,7 +29,7 @@ public class RecruitPage : OverlayPage {
 		page.Title = "RECRUIT " + unitStats.DisplayName.ToUpper();
 		
 		// Create all the columns.
-		List<Unit> upgradableUnits = Recruitment.UpgradableUnits(unitStats.TickObjectName, ArmyManagement.Instance.PlayerUnits);
+		List<Unit> upgradableUnits = Recruitment.UpgradableUnits(unitStats.TickObjectName, ArmyManagementInventoryManager.Instance.RawUnits);
 		
 		// Calculate column widths based on how many columns there are.
 		float columnWidth = UI.IsForMobile ? kMobileColumnWidth[2] : kColumnWidth[2];

@@ -30,7 +30,7 @@ public class ScreenSpotlight : MonoBehaviour
     public static void FadeIn(float duration, Vector2 position, float innerRadius, float outerRadius, Color color, float zDepth = -2)
     {
         // Convert from logical pixels to screen pixels
-        position = Coords.UiToScreen(position, flipY: true);
+        position = Coords.UiToScreen(position, false);
         // Radii are given in UI units and scaled by the ratio of screen height to UI height. For
         // example, 100 on a 640 high UI shown on a 1280 pixel screen becomes 200.
         innerRadius = innerRadius * (Screen.height / Coords.LocalUiHeight);

@@ -140,12 +140,12 @@ public class StatusEffectHudButton : MonoBehaviour
         }
     }
 
-    void Awake()
+    protected virtual void Awake()
     {
         _hiding = false;
     }
 
-    void Start()
+    protected virtual void Start()
     {
         // Starts invisible, so a Show without fade or a fade-in is needed to display it.
         UpdateAlpha(0f);

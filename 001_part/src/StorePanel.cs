@@ -156,7 +156,7 @@ public class StorePanel : Window
 			{
 	        	StoreUnitItem item = StoreUnitItem.Create(_itemGrid);
 				item.StoreItemClicked += HandleItemStoreItemClicked;
-				item.ShowUnitPortrait(show:true);
+				item.ShowUnitPortrait(true, false, false);
 				item.UpdateUnit(Unit.CreateUnit(unit));
 				_storeItems.Add(item);
 				maxSize = item.Size;

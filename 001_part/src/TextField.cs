@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using UI;
+using static UI;
 
 /// <summary>
 /// NGUI input whose icon shows validation state once the field loses focus.

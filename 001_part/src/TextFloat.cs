@@ -25,7 +25,7 @@ public class TextFloat : MonoBehaviour
 
     private const float kPositionSpread = 20.0f;
 
-    public static void Create(string text, Type type, Transform targetTransform, bool isUiPosition)
+    public static void Create(string text, Type type, Transform targetTransform, bool isUiPosition = false)
     {
         if (!Preferences.VisualFxEnabled)
         {

@@ -185,7 +185,7 @@ public class TileGrid : MonoBehaviour {
 		return null;
 	}
 	
-	public bool RaycastTileGrid(Ray ray, out Tile tile, bool includeUnitLayer) {
+	public bool RaycastTileGrid(Ray ray, out Tile tile, bool includeUnitLayer = false) {
 		tile = null;
 		RaycastHit hit;
 		bool success = true;

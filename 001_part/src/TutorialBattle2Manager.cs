@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using TickShared;
 using TickLogic;
+using WaitForSeconds = UnityEngine.WaitForSeconds;
 
 /// <summary>
 /// Scripts the second tutorial battle as a chain of TutorialStep classes. Each step moves to the
@@ -42,8 +43,8 @@ public class TutorialBattle2Manager : TutorialManager
     /// The logic-side units are used for health and energy changes, while the Attributes accessors
     /// are used for UI and targeting.
     /// </summary>
-    private static Unit _logicPlayerSquire1              { get { return GameModel.Instance.LocalGame.GetUnit(1, 1); } }
-    private static Unit _logicPlayerApprentice           { get { return GameModel.Instance.LocalGame.GetUnit(1, 0); } }
+    private static TickLogic.Unit _logicPlayerSquire1              { get { return GameModel.Instance.LocalGame.GetUnit(1, 1); } }
+    private static TickLogic.Unit _logicPlayerApprentice           { get { return GameModel.Instance.LocalGame.GetUnit(1, 0); } }
 
     private static Attributes _playerApprentice          { get { return GameModel.Instance.GetUnit(1, 0); } }
     private static Attributes _playerSquire1             { get { return GameModel.Instance.GetUnit(1, 1); } }
@@ -53,10 +54,10 @@ public class TutorialBattle2Manager : TutorialManager
 
     public static MainGameSceneInfo GetSceneInfo(bool isRematch = false)
     {
-        Player blue = MainGameSceneInfo.CreatePlayer(1, Preferences.Username, Utility.CreateStartingUnits(kPlayerUnits));
-        Player red = MainGameSceneInfo.CreatePlayer(2, "Bandits", Utility.CreateStartingUnits(kEnemyUnits));
+        TickShared.Player blue = MainGameSceneInfo.CreatePlayer(1, Preferences.Username, Utility.CreateStartingUnits(kPlayerUnits));
+        TickShared.Player red = MainGameSceneInfo.CreatePlayer(2, "Bandits", Utility.CreateStartingUnits(kEnemyUnits));
 
-        return new MainGameSceneInfo(blue, red, "TutorialBattle2", MainGameSceneInfo.Type.TutorialBattle2, isRematch);
+        return new MainGameSceneInfo(blue, red, "TutorialBattle2", MainGameSceneInfo.Type.TutorialBattle, (int)kKillsToWin, isRematch);
     }
 
     /// <summary>
@@ -94,7 +95,7 @@ public class TutorialBattle2Manager : TutorialManager
         Camera.main.transform.rotation = Quaternion.Euler(new Vector3(50, 165, 0));
         Camera.main.GetComponent<CameraController>().Lock(CameraController.LockFlags.All);
 
-        GameModel.Instance.SinglePlayerStartGame();
+        GameModel.Instance.StartOfflineGame();
         // Passing null leaves no unit selectable until the tutorial allows one.
         TutorialUtility.LimitSelectabilityToUnit(null);
         (GameModel.Instance.LocalGame as TutorialGame).DisableRespawns();
@@ -252,9 +253,9 @@ public class TutorialBattle2Manager : TutorialManager
     {
         public override void OnInitialize()
         {
-            UnitSpeechBubble.ShowForUnit(_playerApprentice, "I can heal.", UnitSpeechBubble.BubblePosition.Right, UnitSpeechBubble.BubbleSize.Small);
+            UnitSpeechBubble.ShowForUnit(_playerApprentice, "I can heal.", UnitSpeechBubble.BubblePosition.Right);
             TutorialUtility.LimitSelectabilityToUnit(_playerApprentice);
-            TutorialArrow.ShowOnGameObject(_playerApprentice.gameObject, (float)TutorialUtility.TutorialArrowDirections.RightDown);
+            TutorialArrow.ShowOnGameObject(_playerApprentice.gameObject, 315f);
             BarHudPanel.AnimationEnabled = true;
         }
 
@@ -303,7 +304,7 @@ public class TutorialBattle2Manager : TutorialManager
         public override void OnInitialize()
         {
             GameModel.Instance.UIController.LockSelectedCharacter();
-            TutorialArrow.ShowOnGameObject(_playerSquire1.gameObject, (float)TutorialUtility.TutorialArrowDirections.RightDown );
+            TutorialArrow.ShowOnGameObject(_playerSquire1.gameObject, 315f );
         }
 
         /// <summary>
@@ -329,8 +330,8 @@ public class TutorialBattle2Manager : TutorialManager
             // Sets energy to exactly 2 whatever the heal left behind. The delta is relative, so
             // from 5 energy it applies -3, and from 1 it applies +1.
             _logicPlayerApprentice.ApplyEnergyDelta(2 - _logicPlayerApprentice.Energy);
-            UnitSpeechBubble.ShowForUnit(_playerApprentice, "I need energy.", UnitSpeechBubble.BubblePosition.Right, UnitSpeechBubble.BubbleSize.Small);
-            TutorialArrow.ShowOnGameObject(_playerApprentice.gameObject, (float)TutorialUtility.TutorialArrowDirections.RightDown);
+            UnitSpeechBubble.ShowForUnit(_playerApprentice, "I need energy.", UnitSpeechBubble.BubblePosition.Right);
+            TutorialArrow.ShowOnGameObject(_playerApprentice.gameObject, 315f);
             TutorialUtility.RestrictAbilities(_playerApprentice, new List<int>() { (int)eAbilityIds.MOVE });
             BarHudPanel.AnimationEnabled = true;
         }
@@ -353,7 +354,7 @@ public class TutorialBattle2Manager : TutorialManager
         {
             GestureControl.Disable();
             TutorialUtility.RestrictAbilities(_playerApprentice, new List<int>() { (int)eAbilityIds.MOVE });
-            UnitSpeechBubble.ShowForUnit(_playerApprentice, "I see an energy vent.", UnitSpeechBubble.BubblePosition.Left, UnitSpeechBubble.BubbleSize.Small);
+            UnitSpeechBubble.ShowForUnit(_playerApprentice, "I see an energy vent.", UnitSpeechBubble.BubblePosition.Left);
         }
 
         public override void OnUpdate()
@@ -388,7 +389,7 @@ public class TutorialBattle2Manager : TutorialManager
             GameModel.Instance.UIController.LockSelectedCharacter();
             TutorialUtility.LimitMovementToTile(tile);
 
-            TutorialArrow.ShowOnGameObject(tile.gameObject, (float)TutorialUtility.TutorialArrowDirections.RightUp);
+            TutorialArrow.ShowOnGameObject(tile.gameObject, 45f);
         }
 
         public override void OnAbilityCommandProcessed(Ability ability, Vector2i targetLocation)
@@ -430,7 +431,7 @@ public class TutorialBattle2Manager : TutorialManager
                 yield return null;
             }
 
-            UnitSpeechBubble.ShowForUnit(_playerApprentice, "I gain twice the energy here.", UnitSpeechBubble.BubblePosition.Right, UnitSpeechBubble.BubbleSize.Medium);
+            UnitSpeechBubble.ShowForUnit(_playerApprentice, "I gain twice the energy here.", UnitSpeechBubble.BubblePosition.Right);
             yield return new WaitForSeconds(3.0f);
             UnitSpeechBubble.HideForUnit(_playerApprentice);
             _instance.ChangeStep(new CountdownStep());
@@ -531,10 +532,7 @@ public class TutorialBattle2Manager : TutorialManager
             // player continues.
             Preferences.TutorialBattle2Finished = true;
 
-            TutorialVictoryOverlay.Show( 3,
-                                         (int)eAbilityUnlocks.SQUIRE_MOVE,
-                                         ResourceManager.GetClientUnitStats("unit_15"),
-                                         2 );
+            TutorialVictoryOverlay.Show(3);
         }
 
         public override void OnVictoryOverlayContinueButtonClicked()
@@ -559,7 +557,7 @@ public class TutorialBattle2Manager : TutorialManager
         public override void OnInitialize()
         {
             Overlay detailOverlay = UnitDetailOverlay.Create(ResourceManager.GetClientUnitStats("unit_15"));
-            _unitAcquiredPage = UnitAcquiredPage.Create(ResourceManager.GetClientUnitStats("unit_15"), fromStarChart: false);
+            _unitAcquiredPage = UnitAcquiredPage.Create(ResourceManager.GetClientUnitStats("unit_15"), isRecruit: false);
             // The page is not popped on Continue, because the handler below leaves the scene
             // instead.
             _unitAcquiredPage.ContinueButtonDoesPop = false;

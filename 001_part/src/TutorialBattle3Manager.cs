@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using TickLogic;
 using TickShared;
 using UnityEngine;
-using Action=TickLogic.Action;
+using WaitForSeconds = UnityEngine.WaitForSeconds;
 
 /// <summary>
 /// Scripted third tutorial battle: a fixed chain of steps teaches ultimate abilities, range and
@@ -14,7 +14,7 @@ using Action=TickLogic.Action;
 public class TutorialBattle3Manager : TutorialManager {
 
     /// <summary>
-    /// Kill count needed to win the free battle. It is not read in this class.
+    /// Kill count needed to win the free battle.
     /// </summary>
     public const uint kKillsToWin = 5;
 
@@ -47,13 +47,13 @@ public class TutorialBattle3Manager : TutorialManager {
     /// These accessors look the unit up again on every read. An apprentice that has respawned is
     /// therefore picked up without any cached reference going stale.
     /// </summary>
-    private static Unit _logicPlayerGypsy1 { get { return GameModel.Instance.LocalGame.GetUnit(1, 2); } }
-    private static Unit _logicPlayerGypsy2 { get { return GameModel.Instance.LocalGame.GetUnit(1, 3); } }
+    private static TickLogic.Unit _logicPlayerGypsy1 { get { return GameModel.Instance.LocalGame.GetUnit(1, 2); } }
+    private static TickLogic.Unit _logicPlayerGypsy2 { get { return GameModel.Instance.LocalGame.GetUnit(1, 3); } }
 
     private static Attributes _playerGypsy1 { get { return GameModel.Instance.GetUnit(1, 2); } }
     private static Attributes _playerGypsy2 { get { return GameModel.Instance.GetUnit(1, 3); } }
     
-    private static Unit _logicEnemyApprentice { get { return GameModel.Instance.LocalGame.GetUnit(2, 4); } }
+    private static TickLogic.Unit _logicEnemyApprentice { get { return GameModel.Instance.LocalGame.GetUnit(2, 4); } }
 
     private static Attributes _enemyApprentice { get { return GameModel.Instance.GetUnit(2, 4); } }
 
@@ -64,9 +64,9 @@ public class TutorialBattle3Manager : TutorialManager {
     /// countdown.
     /// </summary>
     public static MainGameSceneInfo GetSceneInfo(bool isRematch = false) {
-        Player player1 = MainGameSceneInfo.CreatePlayer(1, Preferences.Username, Utility.CreateStartingUnits(kPlayerUnits));
-        Player player2 = MainGameSceneInfo.CreatePlayer(2, "Bandits", Utility.CreateStartingUnits(kEnemyUnits));
-        return new MainGameSceneInfo(player1, player2, "TutorialBattle3", MainGameSceneInfo.Type.TutorialBattle3, isRematch);
+        TickShared.Player player1 = MainGameSceneInfo.CreatePlayer(1, Preferences.Username, Utility.CreateStartingUnits(kPlayerUnits));
+        TickShared.Player player2 = MainGameSceneInfo.CreatePlayer(2, "Bandits", Utility.CreateStartingUnits(kEnemyUnits));
+        return new MainGameSceneInfo(player1, player2, "TutorialBattle3", MainGameSceneInfo.Type.TutorialBattle, (int)kKillsToWin, isRematch);
     }
 
     public static void StartTutorial() {
@@ -98,7 +98,7 @@ public class TutorialBattle3Manager : TutorialManager {
         Camera.main.GetComponent<CameraController>().Lock(CameraController.LockFlags.All);
         
         // The game has to be started before the unit lookups below can return live units.
-        GameModel.Instance.SinglePlayerStartGame();
+        GameModel.Instance.StartOfflineGame();
 
         // Prevent player from selecting units at the beginning so the players cannot cheat the tutorial
         // by selecting units prematurely
@@ -276,7 +276,7 @@ public class TutorialBattle3Manager : TutorialManager {
     private class TapLowVagabondStep : TutorialStep {
 
         public override void OnInitialize() {
-            UnitSpeechBubble.ShowForUnit(_playerGypsy1, "Their Apprentice is hurt. Let's take her out before she heals!", UnitSpeechBubble.BubblePosition.Right, UnitSpeechBubble.BubbleSize.Large);
+            UnitSpeechBubble.ShowForUnit(_playerGypsy1, "Their Apprentice is hurt. Let's take her out before she heals!", UnitSpeechBubble.BubblePosition.Right);
             TutorialArrow.ShowOnGameObject(_playerGypsy1.gameObject, 315f);
             BarHudPanel.AnimationEnabled = true;
 
@@ -301,13 +301,13 @@ public class TutorialBattle3Manager : TutorialManager {
 
             // Only the ultimate is allowed. Gypsy 1 is out of range, so choosing it always leads
             // to the out-of-range step.
-            TutorialUtility.RestrictAbilities(_playerGypsy1, new List<int> { (int) Ability.Id.UltimateAttackRareUpgraded1 }); // desperate shot
+            TutorialUtility.RestrictAbilities(_playerGypsy1, new List<int> { 3 }); // desperate shot
         }
 
         public override void OnUpdate() {
             // The arrow is re-placed every frame so it follows the ability button as the UI lays
             // out.
-            TutorialUtility.ShowTutorialArrowForAbility((int) Ability.Id.UltimateAttackRareUpgraded1);
+            TutorialUtility.ShowTutorialArrowForAbility(3);
         }
 
         public override void OnSelectedAbilityChanged(Ability ability) {
@@ -326,7 +326,7 @@ public class TutorialBattle3Manager : TutorialManager {
 
         private IEnumerator DoOnInitialize() {
             UnitSpeechBubble.ShowForUnit(_playerGypsy1, "Oh no! I'm out of range!",
-                UnitSpeechBubble.BubblePosition.Right, UnitSpeechBubble.BubbleSize.Medium);
+                UnitSpeechBubble.BubblePosition.Right);
             yield return new WaitForSeconds(3);
 
             UnitSpeechBubble.HideForUnit(_playerGypsy1);
@@ -347,7 +347,7 @@ public class TutorialBattle3Manager : TutorialManager {
                 Camera.main.GetComponent<CameraController>().FocusOn(tile.TileCenterWorldPosition);
             }
 
-            UnitSpeechBubble.ShowForUnit(_playerGypsy2, "I can reach her.", UnitSpeechBubble.BubblePosition.Left, UnitSpeechBubble.BubbleSize.Small);
+            UnitSpeechBubble.ShowForUnit(_playerGypsy2, "I can reach her.", UnitSpeechBubble.BubblePosition.Left);
             TutorialArrow.ShowOnGameObject(_playerGypsy2.gameObject, 315f);
             BarHudPanel.AnimationEnabled = true;
 
@@ -369,11 +369,11 @@ public class TutorialBattle3Manager : TutorialManager {
         public override void OnInitialize() {
             GestureControl.Disable();
 
-            TutorialUtility.RestrictAbilities(_playerGypsy2, new List<int> { (int) Ability.Id.UltimateAttackRareUpgraded1 }); // desperate shot
+            TutorialUtility.RestrictAbilities(_playerGypsy2, new List<int> { 3 }); // desperate shot
         }
 
         public override void OnUpdate() {
-            TutorialUtility.ShowTutorialArrowForAbility((int) Ability.Id.UltimateAttackRareUpgraded1);
+            TutorialUtility.ShowTutorialArrowForAbility(3);
         }
 
         public override void OnSelectedAbilityChanged(Ability ability) {
@@ -460,7 +460,7 @@ public class TutorialBattle3Manager : TutorialManager {
             }
             // The camera on mobile is moved first so that the speech bubble of the unit talking is
             // on screen.
-            UnitSpeechBubble.ShowForUnit(_playerGypsy1, "The Apprentice respawned! Be careful, she's invulnerable for a few seconds.", UnitSpeechBubble.BubblePosition.Right, UnitSpeechBubble.BubbleSize.Large);
+            UnitSpeechBubble.ShowForUnit(_playerGypsy1, "The Apprentice respawned! Be careful, she's invulnerable for a few seconds.", UnitSpeechBubble.BubblePosition.Right);
             yield return new WaitForSeconds(3);
             UnitSpeechBubble.HideForUnit(_playerGypsy1);
 
@@ -468,7 +468,7 @@ public class TutorialBattle3Manager : TutorialManager {
                 var tile = Map.Instance.TileAt(new Vector2i(4, 4));
                 Camera.main.GetComponent<CameraController>().FocusOn(tile.TileCenterWorldPosition);
             }
-            UnitSpeechBubble.ShowForUnit(_playerSquire2, "Don't worry! If our allies fall, they will revive too!", UnitSpeechBubble.BubblePosition.Left, UnitSpeechBubble.BubbleSize.Large);
+            UnitSpeechBubble.ShowForUnit(_playerSquire2, "Don't worry! If our allies fall, they will revive too!", UnitSpeechBubble.BubblePosition.Left);
             yield return new WaitForSeconds(3);
             UnitSpeechBubble.HideForUnit(_playerSquire2);
 
@@ -564,13 +564,13 @@ public class TutorialBattle3Manager : TutorialManager {
             _instance.SendTutorialEndedEvent("Tutorial 3 Victory");
             Preferences.TutorialBattle3Finished = true;
 
-            TutorialVictoryOverlay.Show(3, 400);
+            TutorialVictoryOverlay.Show(3);
         }
 
         public override void OnVictoryOverlayContinueButtonClicked() {
             _instance.SendTutorialEndedEvent("Tutorial 3 End");
 
-            SceneManager.TransitionToArmyManagement(new ArmyManagementSceneInfo(ArmyManagement.Page.Lobby, true));
+            SceneManager.TransitionToArmyManagement(new ArmyManagementSceneInfo(ArmyManagementPageControl.Page.Lobby, true, null));
             // Resets to NotStartedStep so that no step remains active after leaving the scene.
             _instance.ChangeStep(new NotStartedStep());
         }

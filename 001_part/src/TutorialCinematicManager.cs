@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using TickLogic;
 using TickShared;
 using UnityEngine;
+using WaitForSeconds = UnityEngine.WaitForSeconds;
 
 /// <summary>
 /// Intro cinematic: the camera orbits a demo match while zooming in, then zooms out and shows the
@@ -39,9 +40,9 @@ public class TutorialCinematicManager : MonoBehaviour {
 
     public static MainGameSceneInfo GetSceneInfo() {
         // These players use ids 0 and 1, unlike 1 and 2 in the tutorial battles.
-        Player player1 = MainGameSceneInfo.CreatePlayer(0, Preferences.Username, Utility.CreateStartingUnits(kPlayerUnits), isCinematic: true);
-        Player player2 = MainGameSceneInfo.CreatePlayer(1, "Computer", Utility.CreateStartingUnits(kEnemyUnits), isCinematic: true);
-        return new MainGameSceneInfo(player1, player2, "DM003", MainGameSceneInfo.Type.TutorialCinematic, false);
+        TickShared.Player player1 = MainGameSceneInfo.CreatePlayer(0, Preferences.Username, Utility.CreateStartingUnits(kPlayerUnits), isAi: true);
+        TickShared.Player player2 = MainGameSceneInfo.CreatePlayer(1, "Computer", Utility.CreateStartingUnits(kEnemyUnits), isAi: true);
+        return new MainGameSceneInfo(player1, player2, "DM003", MainGameSceneInfo.Type.TutorialCinematic, DeathmatchGame.kDefaultKillsToWin, false);
     }
 
     private CameraController _cameraController;
@@ -139,7 +140,7 @@ public class TutorialCinematicManager : MonoBehaviour {
 
         logoEffect.Dismiss();
 
-        if (SceneManager.IsInTutorialCinematic) {
+        if (SceneManager.MainGameInfo.GameType == MainGameSceneInfo.Type.TutorialCinematic) {
 
             // Update next tutorial to scene info
             Preferences.TutorialCinematicFinished = true;

@@ -286,22 +286,22 @@ public class UnitAcquiredPage : OverlayPage
     }
 
     /// <summary>
-    /// Button index 0, 1 and 2 maps to animation "atk", "util" and "main"; any other index passes
-    /// an empty parameter.
+    /// Button index 0, 1 and 2 maps to animation atk, util and main; any other index passes
+    /// undefined.
     /// </summary>
     private void PlayAnimationForAbility(int index)
     {
-        string parameter = string.Empty;
+        AnimationController.AnimationType parameter = AnimationController.AnimationType.undefined;
         switch (index)
         {
             case 0:
-                parameter = "atk";
+                parameter = AnimationController.AnimationType.atk;
                 break;
             case 1:
-                parameter = "util";
+                parameter = AnimationController.AnimationType.util;
                 break;
             case 2:
-                parameter = "main";
+                parameter = AnimationController.AnimationType.main;
                 break;
         }
         _unit.GetComponent<AnimationController>().PlayAnimation(parameter);

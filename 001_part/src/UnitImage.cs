@@ -19,7 +19,10 @@ public class UnitImage : MonoBehaviour
         R276x144 = 13,
         R350x106 = 14,
         R350x222 = 15,
-        R656x232 = 16
+        R656x232 = 16,
+        C45x45 = 17,
+        ark_unit = 18,
+        deck_neutral = 19
     };
 
     private const string kResourcePath = "CharacterArt";

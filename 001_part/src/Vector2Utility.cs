@@ -4,9 +4,9 @@ using TickShared;
 /// <summary>
 /// Converts the shared serializable vector type into a Unity Vector2.
 /// </summary>
-public class Vector2Utility {
+public static class Vector2Utility {
 
-    public static Vector2 FromSerialVector2(SerialVector2 v) {
+    public static Vector2 FromSerialVector2(this SerialVector2 v) {
         return new Vector2(v.X, v.Y);
     }
 }

@@ -1,3 +1,4 @@
+using UnityEngine;
 using System.Collections.Generic;
 using TickShared;
 
@@ -21,7 +22,7 @@ namespace TickLogic
 		/// Rounds the summed components up, so any positive fraction of damage costs at least one
 		/// point; 0.2 + 0.3 + 0 gives 1.
 		/// </summary>
-		public static int Calculate(Unit sourceAttributes, DamageEffectStats damageStats, Unit defenderAttributes, AttackingUnitDamageStats unitDamageStats, int applyCount, bool applyShieldDamage = true) {
+		public static int Calculate(Unit sourceAttributes, DamageEffectStats damageStats, Unit defenderAttributes, AttackingUnitDamageStats unitDamageStats, int applyCount = 0, bool applyShieldDamage = true) {
             // compute damage in component-wise way and revert back to scalar result at the end
             var resultComponentWise = CalculateComponentWise(sourceAttributes, damageStats, defenderAttributes, unitDamageStats, applyCount, applyShieldDamage);
             float result = 0;

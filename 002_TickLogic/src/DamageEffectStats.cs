@@ -1,3 +1,4 @@
+using UnityEngine;
 namespace TickLogic
 {
     public class DamageEffectStats : EffectStats

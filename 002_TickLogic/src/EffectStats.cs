@@ -46,7 +46,7 @@ namespace TickLogic
 		/// Resolves each name and either expands it through its own override (recursive) or adds it
 		/// directly. Unknown names are skipped; a null target adds nothing.
 		/// </summary>
-		public static void EffectStatsToApplyFromNames(List<Pair<Tile, EffectStats>> result, string[] effectNames, Map map, Unit sourceUnit, Tile sourceTile, Tile targetTile, bool recursive)
+		public static void EffectStatsToApplyFromNames(List<Pair<Tile, EffectStats>> result, string[] effectNames, Map map, Unit sourceUnit, Tile sourceTile, Tile targetTile, bool recursive = false)
 		{
 			if (targetTile == null)
 				return;

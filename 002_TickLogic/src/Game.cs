@@ -1,3 +1,4 @@
+using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -52,6 +53,7 @@ namespace TickLogic
                 RunSeconds = runSeconds;
             }
             public RoutineData(RoutineData data) : this (data.Routine, data.Name, data.RunSeconds) {}
+            public RoutineData(System.Collections.IEnumerator routine) : this(routine, null, 0) {}
 
             /// <summary>
             /// Ordering by RunSeconds is what lets _runAfterTimeRoutines stay sorted by

@@ -1,4 +1,4 @@
-using Vector3 = TickShared.Vector3;
+using Vector3 = UnityEngine.Vector3;
 using Damage = TickLogic.Damage;
 namespace TickLogic
 {

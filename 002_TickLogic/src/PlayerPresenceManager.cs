@@ -213,7 +213,7 @@ public class PlayerPresenceManager : ISnapshotProvider
 		switch (_game.GameState)
 		{
 			case GameStateChange.State.WaitingForPlayers:
-				this.ChangeState(GameStateChange.State.Playing, GameStateChange.Reason.AllPlayersConnected);
+				this.ChangeState(GameStateChange.State.Resuming, GameStateChange.Reason.AllPlayersConnected);
 				break;
 			case GameStateChange.State.Playing:
 			case GameStateChange.State.Resuming:

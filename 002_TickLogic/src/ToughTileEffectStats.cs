@@ -37,7 +37,7 @@ namespace TickLogic
             return result;
         }
 
-        public override void EffectStatsToApply(List<Pair<Tile, EffectStats>> result, Map map, Unit sourceUnit, Tile sourceTile, Tile targetTile, bool recursive)
+        public override void EffectStatsToApply(List<Pair<Tile, EffectStats>> result, Map map, Unit sourceUnit, Tile sourceTile, Tile targetTile, bool recursive = false)
         {
             EffectStatsToApplyFromNames(result, OccupyEffects, map, sourceUnit, sourceTile, targetTile, recursive);
             EffectStatsToApplyFromNames(result, EntryEffects, map, sourceUnit, sourceTile, targetTile, recursive);

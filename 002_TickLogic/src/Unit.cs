@@ -1,8 +1,10 @@
+using UnityEngine;
 using System;
 using System.Collections.Generic;
 using JsonFx.Json;
 using TickShared;
 using TickShared.Signaling;
+using Animation = TickShared.Animation;
 
 namespace TickLogic
 {

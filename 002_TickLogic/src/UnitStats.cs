@@ -1,3 +1,4 @@
+using UnityEngine;
 using JsonFx.Json;
 using TickShared;
 

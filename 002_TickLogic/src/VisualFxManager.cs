@@ -1,3 +1,4 @@
+using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -100,7 +101,7 @@ namespace TickLogic
             return visualFxId;
         }
 
-        public OutgoingGameUpdate CreateVisualFxAppliedLocationUpdate(int FxId, string prefabId, Vector2 location, Vector2 facingDirection, float duration, List<string> audioIds)
+        public OutgoingGameUpdate CreateVisualFxAppliedLocationUpdate(int FxId, string prefabId, Vector2 location, Vector2 facingDirection, float duration, List<string> audioIds = null)
         {
             VisualFxAppliedLocation visualFxApplied = new VisualFxAppliedLocation();
             visualFxApplied.FxId = FxId;
@@ -113,7 +114,7 @@ namespace TickLogic
             return _game.WrapOutputUpdate(OutgoingGameUpdate.Type.VisualFxAppliedLocation, visualFxApplied);
         }
 
-        public int SpawnVisualFxLocation(string prefabId, Vector2 location, Vector2 facingDirection, float duration, List<string> audioIds)
+        public int SpawnVisualFxLocation(string prefabId, Vector2 location, Vector2 facingDirection, float duration, List<string> audioIds = null)
         {
             int fxId = CreateId();
             _game.QueueOutput(CreateVisualFxAppliedLocationUpdate(fxId, prefabId, location, facingDirection, duration, audioIds));

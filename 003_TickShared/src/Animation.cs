@@ -17,6 +17,10 @@ namespace TickShared
 		Victory 	= 9,
 		Death		= 10,
 		UtilEnter 	= 11,
-		UtilExit 	= 12
+		UtilExit 	= 12,
+		Hit			= 13,
+		Shake		= 14,
+		Recieve		= 15,
+		RunReverse	= 16
 	}
 }

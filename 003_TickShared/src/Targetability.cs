@@ -12,7 +12,9 @@ namespace TickShared
         public enum TargetType
         {
             Unit,
-            Tile
+            Tile,
+            UnitOnly = Unit,
+            TileOnly = Tile
         }
 
         public enum TargetFormation
@@ -653,7 +655,18 @@ namespace TickShared
             TargetNotEnoughHealth,
             TargetNotEnoughEnergy,
             CannotBeMaxHealth,
-            NumTargetResults
+            NumTargetResults,
+            Allowed = Success, Pass = Success, Valid = Success, InvalidTarget = CannotTarget, TargetAbilityLocationInvalid = CannotTarget,
+            // The client's names for the same results.
+            VALID = Success, Ok = Success, None = Success, NOT_ENOUGH_ENERGY = NotEnoughEnergy, InsufficientResources = NotEnoughEnergy,
+            INVALID_STATE = Disabled, Unconscious = Disabled, ABILITY_COOLDOWN_NOT_READY = Silenced,
+            TOO_SMALL = CannotTarget, OUTSIDE_OF_MAP = CannotTarget, INVALID_TILE_TARGET = CannotTarget, InvalidLocation = CannotTarget,
+            CannotTargetOpponent = CannotTargetEnemy, CannotTargetFriendly = CannotTargetAllied, CannotBeMaxEnergy = CannotTargetMaxEnergy,
+            NoOpponent = NoEnemyHere, NoFriendly = NoAllyHere, OutOfRange = NotInRange, NonTargetable = UnitNotTargetable,
+            Moving = CannotTargetMoving, Invulnerable = CannotTargetInvulnerable, CannotTargetRespawning = CannotTargetRespawn,
+            DeadTarget = CannotTargetRespawn, IllegalElevation = BlockingElevation, NotTraversable = UnitBlocking,
+            InsufficientHealth = TargetNotEnoughHealth, InsufficientEnergy = TargetNotEnoughEnergy, CasterCannotBeMaxHealth = CannotBeMaxHealth,
+            SelfRequired = MustTargetSelf
         };
     }
 

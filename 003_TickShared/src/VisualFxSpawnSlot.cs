@@ -10,6 +10,9 @@ namespace TickShared
 		SelfPersistentEffect,
 		BasicAbilitySpawn,
 		UtilityAbilitySpawn,
-		MainAbilitySpawn
+		MainAbilitySpawn,
+		Head,
+		Self = Root, Recepient = ReceiveEffect, Underfoot = SelfPersistentEffect, BasicAbility = BasicAbilitySpawn, UtilityAbility = UtilityAbilitySpawn, MainAbility = MainAbilitySpawn,
+		visualfx_center = Root, visualfx_ability_01 = BasicAbilitySpawn, visualfx_ability_02 = UtilityAbilitySpawn, visualfx_ability_03 = MainAbilitySpawn
 	}
 }

@@ -1,0 +1,7 @@
+/// <summary>
+/// A tile or unit that holds logic effect instances.
+/// </summary>
+public interface ILogicEffectReceiver
+{
+	void RemoveEffectInstance(LogicEffect effect);
+}
