@@ -18,6 +18,7 @@ public class GameSocket : MonoBehaviour
 	
 	private const string kConnectionConfigPath = "DefaultConfigs/ConnectionConf";
 	public const string kProductionHost = "wss://tick.studio.example";
+	public const string kMockHost = "FakeMockServer";
 
 	#endregion
 
@@ -258,7 +259,7 @@ public class GameSocket : MonoBehaviour
 	{
 		if (_socket == null)
 		{
-			_socket = gameObject.AddComponent<WebSocketBehaviour>();
+			_socket = host == kMockHost ? gameObject.AddComponent<MockWebsocketBehaviour>() : gameObject.AddComponent<WebSocketBehaviour>();
 		}
 
 		_socket.Opened += HandleSocketOpened;
