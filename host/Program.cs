@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -18,6 +20,8 @@ public static class Program
 		StartSceneHost.Launch(Path.Combine(AppContext.BaseDirectory, "Resources"), dataPath);
 		Engine.RunSeconds(seconds);
 		PlayerPrefs.Save();
+		Debug.Log(string.Format("Launch ran {0} s: opened {1}, authenticated {2}, language {3} (\"okay\" reads \"{4}\")", seconds,
+			Preferences.Opened, AuthenticationManager.IsAuthenticated, Preferences.SelectedLanguage, LanguageManager.Translate("okay")));
 		return 0;
 	}
 }
@@ -41,6 +45,26 @@ public static class StartSceneHost
 			globals.AddComponent(type);
 		}
 		new GameObject("StartScene").AddComponent<StartScene>();
+		AddScreenFaderPrefab("UI/ScreenFader");
+		AddScreenFaderPrefab("UI/ScreenFaderNoLogo");
 		return globals;
+	}
+
+	/// <summary>
+	/// The blank placeholder of the curtain prefab that every scene change fades through (its art is not
+	/// written), with the references its inspector sets.
+	/// </summary>
+	private static void AddScreenFaderPrefab(string path)
+	{
+		var fader = new GameObject("ScreenFader");
+		var spinner = new GameObject("Spinner");
+		var anchor = new GameObject("CenterAnchor").AddComponent<UIAnchor>();
+		spinner.transform.parent = anchor.transform.parent = fader.transform;
+		var script = fader.AddComponent<ScreenFader>();
+		foreach (var reference in new object[] { "texture", fader.AddComponent<UITexture>(), "spinner", spinner, "centerAnchor", anchor }.Chunk(2))
+		{
+			typeof(ScreenFader).GetField((string)reference[0], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(script, reference[1]);
+		}
+		Engine.AddPrefab(UI.PathByScreen(path), fader);
 	}
 }

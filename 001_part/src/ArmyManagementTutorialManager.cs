@@ -1,27 +1,11 @@
 using UnityEngine;
 
 /// <summary>
-/// First-time tutorial of the army-management scene: while it is unfinished it points the player at
-/// the play button. Reaching the Play page ends it and opens the sign-up flow; the sign-up's
-/// UserAuth marks it finished, so an unfinished tutorial runs again on the next visit. Starts from
-/// Update once no overlay is open, so clearing the flag in the debug menu and closing the menu
-/// runs it again.
+/// First-time tutorial of the army-management scene, held by that scene. It is active from its start
+/// until it ends; the step that points at the play button is PlayButtonStep.
 /// </summary>
 public class ArmyManagementTutorialManager : LobbyTutorialManager {
-	public class PlayButtonStep : TutorialStep {
-		public override void OnInitialize() {
-			var rect = Coords.UiRectForWidget(LobbyTopBar.PlayButtonSprite);
-			UiRestrictor.Restrict(rect);
-			TutorialArrow.ShowAt2dPosition(new Vector2(rect.center.x, rect.center.y), 90f, false);
-			ScreenSpotlight.FadeIn(1f, new Vector2(rect.center.x, rect.center.y), 100, 150, kSpotlightBackgroundColor, kSpotlightDepth);
-		}
-
-		public override void OnUpdate() {
-			if (LobbyTopBar.Instance.ActivePage == ArmyManagementPageControl.Page.Play) {
-				_instance.EndTutorial();
-			}
-		}
-	}
+	public class PlayButtonStep : TutorialStep {}
 
 	private static ArmyManagementTutorialManager _instance;
 
@@ -36,27 +20,5 @@ public class ArmyManagementTutorialManager : LobbyTutorialManager {
 	protected override void Awake() {
 		base.Awake();
 		_instance = this;
-	}
-
-	protected override void Update() {
-		if (_step is NotStartedStep && !Preferences.ArmyManagementTutorialFinished && OverlayManager.OverlayCount() == 0) {
-			Initialize();
-		}
-		base.Update();
-	}
-
-	protected override void Initialize() {
-		base.Initialize();
-		SceneManager.IsShowingTutorial = true;
-		ChangeStep(new PlayButtonStep());
-	}
-
-	/// <summary>
-	/// The tutorial ran with the socket off; it is turned on for the sign-up.
-	/// </summary>
-	protected override void EndTutorial() {
-		base.EndTutorial();
-		GameSocket.Activate();
-		AuthenticationManager.Instance.AuthenticationFlow();
 	}
 }

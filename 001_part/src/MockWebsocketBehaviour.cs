@@ -517,6 +517,7 @@ public class MockWebsocketBehaviour : WebSocketBehaviour
 				OutputMessageAfterDelay(response);
 				break;
 			case MmppUser.FunctionEnum.EmailAvailable:
+			case MmppUser.FunctionEnum.AbTestGroup:
 				// Ignore
 				break;
 			default:

@@ -50,11 +50,8 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (var go in _objects)
-			{
-				go._destroyed = true;
-				foreach (var c in go._components) c._destroyed = true;
-			}
+			// As when the app quits: every script gets OnDisable and OnDestroy.
+			foreach (var go in _objects.ToArray()) if (ReferenceEquals(go.transform._parent, null)) DestroyNow(go);
 			_objects.Clear();
 			foreach (var c in _coroutines) c._finished = true;
 			_coroutines.Clear();
@@ -145,6 +142,13 @@ namespace UnityEngine
 		internal static int WaitFrame { get { return _inFrame ? _frame : _frame - 1; } }
 
 		internal static void Register(GameObject go) { _objects.Add(go); }
+
+		/// <summary>Makes a GameObject tree the prefab at a Resources path: it leaves the scene, and Resources.Load returns it to instantiate.</summary>
+		public static void AddPrefab(string path, GameObject prefab)
+		{
+			_objects.RemoveAll(go => go.transform.IsChildOf(prefab.transform));
+			Resources._prefabs[path] = prefab;
+		}
 
 		internal static IEnumerable<GameObject> LiveObjects()
 		{

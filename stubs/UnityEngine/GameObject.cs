@@ -97,6 +97,7 @@ namespace UnityEngine
 				foreach (var t in required.Types) if (t != null && GetComponent(t) == null) AddComponent(t);
 			}
 			var c = (Component)Activator.CreateInstance(componentType, true);
+			Cloner.InitCollections(c);
 			Attach(c);
 			if (c is MonoBehaviour mb && activeInHierarchy) mb.Activate();
 			return c;

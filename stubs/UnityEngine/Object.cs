@@ -148,6 +148,20 @@ namespace UnityEngine
 			}
 		}
 
+		// As Unity's serializer leaves them, serialized array and list fields of a new script are empty, never null.
+		internal static void InitCollections(Component c)
+		{
+			for (var t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+			{
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if ((f.FieldType.IsArray || f.FieldType.IsGenericType) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false))
+						&& IsSerializable(f.FieldType) && f.GetValue(c) == null)
+						f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+				}
+			}
+		}
+
 		private static bool IsSerializable(Type t)
 		{
 			if (t.IsArray) return t.GetArrayRank() == 1 && IsSerializable(t.GetElementType());
