@@ -15,7 +15,7 @@ public class ConfigValue
     [XmlElement(DataType = "string")]
     public string Version;
 
-    [XmlEnum]
+    [XmlElement]
     public ConfigKey ConfigKey;
 
     [XmlElement(DataType = "string")]

@@ -91,9 +91,10 @@ namespace Tick.Tests
 			Preferences.SelectedLanguage = Preferences.Language.French;
 			Assert.NotEqual("Okay", LanguageManager.Translate("okay"));
 
-			// A config cached by an earlier server download wins over the shipped text.
+			// A config file cached from an earlier server download wins over the shipped text at the next launch.
 			ConfigManager.SetConfig(ConfigKey.ServerFlagConf, "{\"server_flag_conf\":{\"reg.location\":\"launch\"}}", "2");
-			ConfigManager.Fire(ConfigKey.ServerFlagConf);
+			Launch(dataPath);
+			Engine.Step();
 			Assert.Equal("launch", FlagConf.GetStringFlag("reg.location"));
 		}
 	}
