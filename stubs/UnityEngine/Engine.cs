@@ -50,7 +50,8 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			// As when the app quits: every script gets OnDisable and OnDestroy.
+			// As when the app quits: every script gets OnApplicationQuit, then OnDisable and OnDestroy.
+			Broadcast("OnApplicationQuit");
 			foreach (var go in _objects.ToArray()) if (ReferenceEquals(go.transform._parent, null)) DestroyNow(go);
 			_objects.Clear();
 			foreach (var c in _coroutines) c._finished = true;

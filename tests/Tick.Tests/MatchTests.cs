@@ -136,7 +136,6 @@ namespace Tick.Tests
 		{
 			GameSocket.FrameReceived -= HandleFrame;
 			GameSocket.GameUpdates.OutputReceived -= HandleOutput;
-			Application.Quit();
 			Engine.Reset();
 			Directory.Delete(Application.persistentDataPath, true);
 		}
