@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -29,7 +28,7 @@ public static class Program
 public static class StartSceneHost
 {
 	/// <summary>The objects of the start scene; the globals outlive scene loads.</summary>
-	public static GameObject Launch(string resourcesRoot, string dataPath)
+	public static void Launch(string resourcesRoot, string dataPath)
 	{
 		Engine.Reset();
 		Engine.ResourcesRoot = resourcesRoot;
@@ -47,7 +46,6 @@ public static class StartSceneHost
 		new GameObject("StartScene").AddComponent<StartScene>();
 		AddScreenFaderPrefab("UI/ScreenFader");
 		AddScreenFaderPrefab("UI/ScreenFaderNoLogo");
-		return globals;
 	}
 
 	/// <summary>
@@ -61,10 +59,14 @@ public static class StartSceneHost
 		var anchor = new GameObject("CenterAnchor").AddComponent<UIAnchor>();
 		spinner.transform.parent = anchor.transform.parent = fader.transform;
 		var script = fader.AddComponent<ScreenFader>();
-		foreach (var reference in new object[] { "texture", fader.AddComponent<UITexture>(), "spinner", spinner, "centerAnchor", anchor }.Chunk(2))
-		{
-			typeof(ScreenFader).GetField((string)reference[0], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(script, reference[1]);
-		}
+		SetReference(script, "texture", fader.AddComponent<UITexture>());
+		SetReference(script, "spinner", spinner);
+		SetReference(script, "centerAnchor", anchor);
 		Engine.AddPrefab(UI.PathByScreen(path), fader);
+	}
+
+	private static void SetReference(ScreenFader fader, string field, object value)
+	{
+		typeof(ScreenFader).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(fader, value);
 	}
 }
