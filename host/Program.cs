@@ -39,7 +39,8 @@ public static class StartSceneHost
 		globals.AddComponent<AudioSource>();
 		foreach (Type type in new[] { typeof(ConfigManager), typeof(ResourceManager), typeof(LanguageManager), typeof(OverlayManager),
 			typeof(SceneManager), typeof(GameSocket), typeof(AuthenticationManager), typeof(MatchManager), typeof(GlobalTickApiHandler),
-			typeof(Analytics), typeof(IapManager), typeof(AudioManager), typeof(CampaignManager), typeof(ApplicationGlobal) })
+			typeof(Analytics), typeof(IapManager), typeof(AudioManager), typeof(CampaignManager), typeof(ApplicationGlobal), typeof(AlertManager),
+			typeof(AndroidNotificationManager), typeof(ConnectivityManager), typeof(OfferwallManager) })
 		{
 			globals.AddComponent(type);
 		}

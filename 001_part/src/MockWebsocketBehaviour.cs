@@ -518,6 +518,7 @@ public class MockWebsocketBehaviour : WebSocketBehaviour
 				break;
 			case MmppUser.FunctionEnum.EmailAvailable:
 			case MmppUser.FunctionEnum.AbTestGroup:
+			case MmppUser.FunctionEnum.RetrieveAlerts:
 				// Ignore
 				break;
 			default:

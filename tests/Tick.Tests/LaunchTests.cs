@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -10,13 +11,14 @@ using Xunit;
 namespace Tick.Tests
 {
 	[Collection("GameDatabase")]
-	public class LaunchTests
+	public class LaunchTests : IDisposable
 	{
 		static readonly string ResourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
+		string _dataPath;
 
-		static string NewDataFolder()
+		string NewDataFolder()
 		{
-			return Path.Combine(Path.GetTempPath(), "tick-launch-" + Guid.NewGuid().ToString("N"));
+			return _dataPath = Path.Combine(Path.GetTempPath(), "tick-launch-" + Guid.NewGuid().ToString("N"));
 		}
 
 		static void Launch(string dataPath)
@@ -89,13 +91,48 @@ namespace Tick.Tests
 			Assert.True(PricingUpgradeConf.UnitAvailable("squire"));
 			Assert.Equal("Okay", LanguageManager.Translate("okay"));
 			Preferences.SelectedLanguage = Preferences.Language.French;
-			Assert.NotEqual("Okay", LanguageManager.Translate("okay"));
+			Assert.Equal("OK", LanguageManager.Translate("okay"));
 
 			// A config file cached from an earlier server download wins over the shipped text at the next launch.
 			ConfigManager.SetConfig(ConfigKey.ServerFlagConf, "{\"server_flag_conf\":{\"reg.location\":\"launch\"}}", "2");
 			Launch(dataPath);
 			Engine.Step();
 			Assert.Equal("launch", FlagConf.GetStringFlag("reg.location"));
+		}
+
+		[Fact]
+		public void LaunchSchedulesTheTutorialReminderUntilBattleOneIsFinishedThenTheDailyReminders()
+		{
+			var scheduled = new List<string>();
+			LogCallback record = (text, trace, type) => { if (text.StartsWith("[ELANManager] S")) scheduled.Add(text); };
+			Launch(NewDataFolder());
+			Application.RegisterLogCallback(record);
+			Engine.Step();
+			// One and six hours after the launch, then the daily and three-day reminders and the weekly repeat.
+			Assert.Equal(15, scheduled.Count);
+			Assert.All(scheduled, n => Assert.Contains("Earn bonus BP at the end of the tutorial. Complete it now!", n));
+			Assert.EndsWith(", 3600", scheduled[0]);
+			Assert.EndsWith(", 21600", scheduled[1]);
+
+			Preferences.TutorialBattle1Finished = true;
+			scheduled.Clear();
+			Launch(_dataPath);
+			Application.RegisterLogCallback(record);
+			Engine.Step();
+			Assert.Equal(13, scheduled.Count);
+			Assert.All(scheduled, n => Assert.Contains("Your army thirsts for battle. Wage battles now!", n));
+			long[] delays = Array.ConvertAll(scheduled.ToArray(), n => long.Parse(n.Split(", ")[2]));
+			Assert.InRange(delays[1] - delays[0], 86399, 86400);
+			Assert.InRange(delays[4] - delays[3], 3 * 86400 - 1, 3 * 86400);
+			Assert.StartsWith("[ELANManager] ScheduleRepeatingNotification", scheduled[12]);
+			Assert.InRange(delays[12] - delays[11], 7 * 86400 - 1, 7 * 86400);
+			Assert.EndsWith(", 604800", scheduled[12]);
+		}
+
+		public void Dispose()
+		{
+			Engine.Reset();
+			Directory.Delete(_dataPath, true);
 		}
 	}
 }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tick.Tests
 {
-	// Queue for a match against the mock server and play the mock's game (issue 6): the engine and the
+	// Queue for a match against the mock server and play the mock's game: the engine and the
 	// mock's GameDatabase are global, hence the collection.
 	[Collection("GameDatabase")]
 	public class MatchTests : IDisposable
