@@ -5,7 +5,25 @@ using UnityEngine;
 /// until it ends; the step that points at the play button is PlayButtonStep.
 /// </summary>
 public class ArmyManagementTutorialManager : LobbyTutorialManager {
-	public class PlayButtonStep : TutorialStep {}
+	public class PlayButtonStep : TutorialStep {
+		public override void OnInitialize() {
+			// The lobby's top bar holds the play button; without it there is nothing to point at.
+			if (LobbyTopBar.Instance != null) {
+				var rect = Coords.UiRectForWidget(LobbyTopBar.PlayButtonSprite);
+				UiRestrictor.Restrict(rect);
+				TutorialArrow.ShowAt2dPosition(new Vector2(rect.center.x, rect.center.y), 90f, false);
+				ScreenSpotlight.FadeIn(1f, new Vector2(rect.center.x, rect.center.y), 100, 150, kSpotlightBackgroundColor, kSpotlightDepth);
+			}
+		}
+
+		public override void OnUpdate() {
+			// The tutorial ends once the play button has opened the Play page.
+			if (ArmyManagementPageControl.Instance.CurrentPage == ArmyManagementPageControl.Page.Play) {
+				Preferences.ArmyManagementTutorialFinished = true;
+				_instance.EndTutorial();
+			}
+		}
+	}
 
 	private static ArmyManagementTutorialManager _instance;
 
@@ -20,5 +38,13 @@ public class ArmyManagementTutorialManager : LobbyTutorialManager {
 	protected override void Awake() {
 		base.Awake();
 		_instance = this;
+	}
+
+	protected override void Start() {
+		base.Start();
+		if (!Preferences.ArmyManagementTutorialFinished) {
+			Initialize();
+			ChangeStep(new PlayButtonStep());
+		}
 	}
 }

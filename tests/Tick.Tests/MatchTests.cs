@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using TickShared;
 using UnityEngine;
 using Xunit;
@@ -17,19 +18,23 @@ namespace Tick.Tests
 		TickApi.MatchRecordedResponse _recorded;
 		GameStateChange _ended;
 
-		// A returning user who finished the tutorials, with a saved login; when the lobby level loads, its
-		// objects (camera, ArmyManagement) are created, as the scene holds them.
-		void LaunchToLobby()
+		// A player past tutorial battle 1; a returning user has also finished the other tutorials and has a
+		// saved login. When the lobby level loads, its objects (camera, ArmyManagement and, for the new
+		// player, the army-management tutorial's) are created, as the scene holds them.
+		void Launch(bool returningUser)
 		{
 			string data = Path.Combine(Path.GetTempPath(), "tick-match-" + Guid.NewGuid().ToString("N"));
 			Application.persistentDataPath = data;
 			Preferences.Opened = true;
-			Preferences.Username = "tester";
-			Preferences.AuthToken = "savedtoken";
-			Preferences.FirstLaunchDate = "2025-01-01T00:00:00Z";
 			Preferences.TutorialBattle1Finished = true;
-			Preferences.ArmyManagementTutorialFinished = true;
-			Preferences.SignUpEmailFinished = true;
+			if (returningUser)
+			{
+				Preferences.Username = "tester";
+				Preferences.AuthToken = "savedtoken";
+				Preferences.FirstLaunchDate = "2025-01-01T00:00:00Z";
+				Preferences.ArmyManagementTutorialFinished = true;
+				Preferences.SignUpEmailFinished = true;
+			}
 			PlayerPrefs.Save();
 			ArmyManagement.Inventory = null;
 
@@ -42,11 +47,41 @@ namespace Tick.Tests
 					var lobby = new GameObject("ArmyManagement");
 					lobby.AddComponent<Camera>();
 					lobby.AddComponent<ArmyManagement>();
+					if (!returningUser)
+						AddTutorialObjects(lobby);
 				}
 			};
 			GameSocket.FrameReceived += HandleFrame;
 			GameSocket.GameUpdates.OutputReceived += HandleOutput;
+		}
+
+		void LaunchToLobby()
+		{
+			Launch(true);
 			Assert.True(Engine.RunUntil(() => AuthenticationManager.IsAuthenticated && ArmyManagement.Inventory != null && !SceneManager.IsTransitioning, 3000), "lobby");
+		}
+
+		// Blank placeholders of the scene's page panels, click blocker and tutorial dialog, with the references
+		// their inspectors set.
+		static void AddTutorialObjects(GameObject lobby)
+		{
+			new GameObject("Store").AddComponent<StorePanel>();
+			var pages = lobby.AddComponent<ArmyManagementPageControl>();
+			foreach (string page in new[] { "armyManagementPage", "lobbyPage", "storePage", "scoreScreenPage", "_playPage" })
+				SetReference(pages, page, new GameObject(page).AddComponent<UIPanel>());
+			lobby.AddComponent<UiRestrictor>();
+			var dialog = new GameObject("Dialog");
+			var button = new GameObject("Button");
+			button.AddComponent<BoxCollider>();
+			SetReference(dialog.AddComponent<ArmyManagementTutorialDialog>(), "_button", button.AddComponent<UIImageButton>());
+			SetReference(dialog.GetComponent<ArmyManagementTutorialDialog>(), "_buttonPulse", dialog.AddComponent<UISprite>());
+			SetReference(dialog.GetComponent<ArmyManagementTutorialDialog>(), "_debugButton", new GameObject("DebugButton"));
+			lobby.AddComponent<ArmyManagementTutorialManager>();
+		}
+
+		static void SetReference(object script, string field, object value)
+		{
+			script.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(script, value);
 		}
 
 		void HandleFrame(TickApi.ServerOutbound frame)
@@ -130,6 +165,25 @@ namespace Tick.Tests
 			MatchManager.EnterAiGame();
 			Engine.RunSeconds(1);
 			Assert.Equal(1, _matchReplies);
+		}
+
+		[Fact]
+		public void ArmyManagementTutorial_PointsAtPlayUntilThePlayPageOpens()
+		{
+			// After tutorial battle 1 a new player enters army management with its tutorial unfinished.
+			Launch(false);
+			Assert.True(Engine.RunUntil(() => ArmyManagementTutorialManager.Step is ArmyManagementTutorialManager.PlayButtonStep, 600), "play step");
+			Assert.True(ArmyManagementTutorialManager.IsTutorialActive);
+			Assert.True(SceneManager.IsShowingTutorial);
+			Engine.RunFrames(2);
+			Assert.True(ArmyManagementTutorialManager.IsTutorialActive);
+
+			// The play button's page change, as LobbyTopBar.FinishTransitionToPage makes it.
+			ArmyManagementPageControl.Instance.CurrentPage = ArmyManagementPageControl.Page.Play;
+			Engine.Step();
+			Assert.True(Preferences.ArmyManagementTutorialFinished);
+			Assert.False(SceneManager.IsShowingTutorial);
+			Assert.False(ArmyManagementTutorialManager.IsTutorialActive);
 		}
 
 		public void Dispose()
