@@ -9,8 +9,7 @@ namespace UnityEngine
 		Default = 0,
 		Once = 1,
 		Loop = 2,
-		PingPong = 4,
-		ClampForever = 8
+		PingPong = 4
 	}
 
 	public class AnimationClip : Object
@@ -87,7 +86,6 @@ namespace UnityEngine
 
 		public AnimationClip clip { get; set; }
 		public WrapMode wrapMode { get; set; }
-		public bool isPlaying { get { return _states.Exists(s => s.enabled); } }
 
 		public AnimationState this[string name] { get { return _states.Find(s => s.name == name); } }
 

@@ -12,8 +12,7 @@ namespace UnityEngine
 		French = 14,
 		German = 15,
 		Russian = 30,
-		Turkish = 37,
-		Unknown = 42
+		Turkish = 37
 	}
 
 	public static class Application
@@ -75,17 +74,12 @@ namespace UnityEngine
 
 	public enum KeyCode
 	{
-		None = 0,
 		Escape = 27
 	}
 
 	public static class Input
 	{
-		public static int touchCount { get { return 0; } }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static bool GetKey(KeyCode key) { return false; }
 		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
 	}
 
 	public static class SystemInfo

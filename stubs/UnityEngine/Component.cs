@@ -18,28 +18,17 @@ namespace UnityEngine
 			set { if (_gameObject != null) _gameObject.name = value; else _name = value; }
 		}
 
-		public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
-
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
-		public Animation animation { get { return GetComponent<Animation>(); } }
 		public Light light { get { return GetComponent<Light>(); } }
-		public Camera camera { get { return GetComponent<Camera>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 
-		public bool CompareTag(string tag) { return _gameObject.CompareTag(tag); }
 		public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-		public Component[] GetComponents(Type type) { return _gameObject.GetComponents(type); }
 		public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
-		public Component GetComponentInChildren(Type type) { return _gameObject.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return _gameObject.GetComponentsInChildren(type, includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return _gameObject.GetComponentsInChildren<T>(includeInactive); }
-		public void SendMessage(string methodName, SendMessageOptions options) { _gameObject.SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { _gameObject.BroadcastMessage(methodName, value, options); }
 	}
 
 	public class Behaviour : Component
@@ -118,7 +107,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
 		private static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
@@ -155,8 +143,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public void DetachChildren() { foreach (var child in _children.ToArray()) child.parent = null; }
-
 		public Transform Find(string name)
 		{
 			var t = this;
@@ -190,7 +176,5 @@ namespace UnityEngine
 			var dir = worldPosition - position;
 			if (dir != Vector3.zero) rotation = Quaternion.LookRotation(dir, worldUp);
 		}
-
-		public void LookAt(Transform target) { LookAt(target.position); }
 	}
 }

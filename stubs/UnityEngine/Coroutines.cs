@@ -57,16 +57,13 @@ namespace UnityEngine
 
 		public bool isDone { get { return _done || Engine._frame > _startFrame; } }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 
-	public class WWW : IDisposable
+	public class WWW
 	{
 		private readonly byte[] _bytes = new byte[0];
 
 		public WWW(string url) : this(url, null, null) { }
-		public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
 		public WWW(string url, byte[] postData, Hashtable headers)
 		{
@@ -89,7 +86,5 @@ namespace UnityEngine
 		public byte[] bytes { get { return _bytes; } }
 		public string text { get { return TextAsset.Decode(_bytes); } }
 		public Texture2D texture { get { return new Texture2D(8, 8); } }
-
-		public void Dispose() { }
 	}
 }

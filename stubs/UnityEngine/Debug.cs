@@ -6,7 +6,6 @@ namespace UnityEngine
 	public enum LogType
 	{
 		Error = 0,
-		Assert = 1,
 		Warning = 2,
 		Log = 3,
 		Exception = 4
@@ -18,8 +17,6 @@ namespace UnityEngine
 	{
 		private static readonly object _lock = new object();
 		internal static LogCallback Callback;
-
-		public static bool isDebugBuild { get { return true; } }
 
 		public static void Log(object message) { Write(LogType.Log, message); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message); }

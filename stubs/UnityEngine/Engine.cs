@@ -2,9 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 
 namespace UnityEngine
 {
@@ -14,7 +12,6 @@ namespace UnityEngine
 		public static float deltaTime { get { return Engine.FrameTime * timeScale; } }
 		public static float realtimeSinceStartup { get { return (float)Engine._realtime; } }
 		public static float timeScale { get; set; } = 1f;
-		public static int frameCount { get { return Engine._frame; } }
 	}
 
 	public static class Engine
@@ -24,8 +21,6 @@ namespace UnityEngine
 		private static readonly List<Object> _destroyQueue = new List<Object>();
 		private static readonly List<KeyValuePair<Object, double>> _timedDestroys = new List<KeyValuePair<Object, double>>();
 		private static readonly List<KeyValuePair<string, bool>> _levelQueue = new List<KeyValuePair<string, bool>>();
-		private static readonly Stopwatch _clock = Stopwatch.StartNew();
-		private static double _lastStep;
 		private static bool _inFrame;
 		internal static double _time;
 		internal static double _realtime;
@@ -34,15 +29,9 @@ namespace UnityEngine
 		/// <summary>Game seconds per frame (unscaled); Time.deltaTime is this times Time.timeScale.</summary>
 		public static float FrameTime { get; set; } = 1f / 30f;
 
-		/// <summary>When set, Step waits so that frames follow the wall clock at FrameTime each.</summary>
-		public static bool Realtime { get; set; }
-
 		/// <summary>Folder that Resources.Load reads text assets from.</summary>
 		public static string ResourcesRoot { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-		public static string PersistentDataPath { get { return Application.persistentDataPath; } set { Application.persistentDataPath = value; } }
-
-		public static int FrameCount { get { return _frame; } }
 		public static bool QuitRequested { get; internal set; }
 
 		/// <summary>Raised at the end of the frame in which Application.LoadLevel* was called: (level name, additive).</summary>
@@ -74,12 +63,6 @@ namespace UnityEngine
 
 		public static void Step()
 		{
-			if (Realtime)
-			{
-				double wait = _lastStep + FrameTime - _clock.Elapsed.TotalSeconds;
-				if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
-				_lastStep = _clock.Elapsed.TotalSeconds;
-			}
 			_inFrame = true;
 			try
 			{
@@ -131,9 +114,6 @@ namespace UnityEngine
 
 		/// <summary>Runs as many frames as cover the given seconds of unscaled time.</summary>
 		public static void RunSeconds(float seconds) { RunFrames((int)Math.Ceiling(seconds / FrameTime - 1e-4)); }
-
-		/// <summary>Sends OnApplicationPause(paused) to every active script, as a device does when the app is sent away or back.</summary>
-		public static void SendApplicationPause(bool paused) { Broadcast("OnApplicationPause", paused); }
 
 		internal static void Broadcast(string message, object arg = null)
 		{

@@ -19,7 +19,6 @@ namespace UnityEngine
 		internal readonly Type[] Types;
 
 		public RequireComponent(Type requiredComponent) { Types = new[] { requiredComponent }; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { Types = new[] { requiredComponent, requiredComponent2 }; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -76,7 +75,6 @@ namespace UnityEngine
 
 		public void Call(string methodName, params object[] args) { }
 		public T Call<T>(string methodName, params object[] args) { return Default<T>(methodName); }
-		public void CallStatic(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args) { return Default<T>(methodName); }
 		public T GetStatic<T>(string fieldName) { return Default<T>(fieldName); }
 		public void Dispose() { }

@@ -30,8 +30,6 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) { Engine.StopCoroutines(this, methodName); }
 		public void StopAllCoroutines() { Engine.StopCoroutines(this, null); }
 
-		public static void print(object message) { Debug.Log(message); }
-
 		internal void Activate()
 		{
 			if (!_awoken)

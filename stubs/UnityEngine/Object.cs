@@ -9,7 +9,6 @@ namespace UnityEngine
 {
 	public enum HideFlags
 	{
-		None = 0,
 		HideAndDontSave = 13
 	}
 
@@ -22,8 +21,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return _name; } set { _name = value; } }
 		public HideFlags hideFlags { get; set; }
-
-		public int GetInstanceID() { return _id; }
 
 		public static bool operator ==(Object a, Object b)
 		{
@@ -64,8 +61,6 @@ namespace UnityEngine
 			found.CopyTo(result);
 			return result;
 		}
-
-		public static Object FindObjectOfType(Type type) { var all = FindObjectsOfType(type); return all.Length > 0 ? all[0] : null; }
 
 		internal Object ShallowCopy() { return (Object)MemberwiseClone(); }
 	}

@@ -71,8 +71,6 @@ namespace UnityEngine
 	{
 		public Collider collider { get; set; }
 		public Vector3 point { get; set; }
-		public Vector3 normal { get; set; }
-		public float distance { get; set; }
 	}
 
 	public static class Physics
@@ -93,7 +91,6 @@ namespace UnityEngine
 		public int value { get; set; }
 
 		public static implicit operator int(LayerMask mask) { return mask.value; }
-		public static implicit operator LayerMask(int intVal) { return new LayerMask { value = intVal }; }
 
 		/// <summary>Unity's built-in layers keep their numbers; a layer the project defined gets the next user layer (from 8) when first named.</summary>
 		public static int NameToLayer(string layerName)
@@ -108,8 +105,6 @@ namespace UnityEngine
 				return _names.Count - 1;
 			}
 		}
-
-		public static string LayerToName(int layer) { lock (_names) return layer >= 0 && layer < _names.Count ? _names[layer] ?? "" : ""; }
 
 		internal static void ClearNames() { lock (_names) _names.RemoveRange(5, _names.Count - 5); }
 	}

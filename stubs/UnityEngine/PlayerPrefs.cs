@@ -38,7 +38,6 @@ namespace UnityEngine
 
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { lock (_lock) return Values.Ints.TryGetValue(key, out var v) ? v : defaultValue; }
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float defaultValue) { lock (_lock) return Values.Floats.TryGetValue(key, out var v) ? v : defaultValue; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { lock (_lock) return Values.Strings.TryGetValue(key, out var v) ? v : defaultValue; }

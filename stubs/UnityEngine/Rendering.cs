@@ -8,15 +8,12 @@ namespace UnityEngine
 	public enum CameraClearFlags
 	{
 		Skybox = 1,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
+		SolidColor = 2
 	}
 
 	public enum DepthTextureMode
 	{
-		None = 0,
-		Depth = 1
+		None = 0
 	}
 
 	public enum FilterMode
@@ -27,7 +24,6 @@ namespace UnityEngine
 
 	public enum TextureWrapMode
 	{
-		Repeat = 0,
 		Clamp = 1
 	}
 
@@ -135,8 +131,6 @@ namespace UnityEngine
 			set { _projection = value; }
 		}
 
-		public void ResetProjectionMatrix() { _projection = null; }
-
 		public Vector3 ViewportToWorldPoint(Vector3 position)
 		{
 			// Solves the projection for the camera-space x, y that land on the viewport point at the given depth.
@@ -232,7 +226,6 @@ namespace UnityEngine
 		public void SetColor(string propertyName, Color color) { _properties[propertyName] = color; }
 		public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
 		public void SetVector(string propertyName, Vector4 vector) { _properties[propertyName] = vector; }
-		public Vector4 GetVector(string propertyName) { return Get(propertyName, Vector4.zero); }
 		public void SetTexture(string propertyName, Texture texture) { _properties[propertyName] = texture; }
 		public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
 		public void SetTextureScale(string propertyName, Vector2 scale) { _properties[propertyName + "#scale"] = scale; }
@@ -269,8 +262,6 @@ namespace UnityEngine
 		public TextureFormat format { get; }
 
 		public void SetPixels(Color[] colors) { _pixels = (Color[])colors.Clone(); }
-		public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
-		public void Apply() { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 	}
 
@@ -384,7 +375,6 @@ namespace UnityEngine
 	public class Light : Behaviour
 	{
 		public float intensity { get; set; } = 1f;
-		public Color color { get; set; } = Color.white;
 	}
 
 	public class Projector : Behaviour
@@ -451,16 +441,6 @@ namespace UnityEngine
 				for (int j = 0; j < 4; j++)
 					r[i, j] = a[i, 0] * b[0, j] + a[i, 1] * b[1, j] + a[i, 2] * b[2, j] + a[i, 3] * b[3, j];
 			return r;
-		}
-
-		public Vector3 MultiplyPoint3x4(Vector3 v)
-		{
-			return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z + m03, m10 * v.x + m11 * v.y + m12 * v.z + m13, m20 * v.x + m21 * v.y + m22 * v.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
 		}
 	}
 }

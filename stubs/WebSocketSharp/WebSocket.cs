@@ -14,7 +14,7 @@ namespace WebSocketSharp
 
 	public enum CloseStatusCode : ushort { NORMAL = 1000, ABNORMAL = 1006 }
 
-	public enum ByteOrder { LITTLE, BIG }
+	public enum ByteOrder { BIG = 1 }
 
 	public static class Ext
 	{
