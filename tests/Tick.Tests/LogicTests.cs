@@ -30,13 +30,13 @@ namespace Tick.Tests
 			throw new DirectoryNotFoundException("001_part/Resources");
 		}
 
-		// Loads what MockWebsocketBehaviour loads for its match, into fresh databases.
-		static void LoadShippedData()
+		// Loads what MockWebsocketBehaviour loads for its match (an offline game loads the same for its map), into fresh databases.
+		static void LoadShippedData(string map = "DM003")
 		{
 			GameDatabase.ReleaseInstance();
 			AiDatabase.ReleaseInstance();
 			string res = Resources();
-			GameDatabase.Instance.LoadMapData("DM003", File.ReadAllText(Path.Combine(res, "Maps", "DM003.txt")));
+			GameDatabase.Instance.LoadMapData(map, File.ReadAllText(Path.Combine(res, "Maps", map + ".txt")));
 			foreach (string file in Directory.GetFiles(Path.Combine(res, "Stats", "UnitStats"), "*.txt"))
 				GameDatabase.Instance.LoadObjectData(new StringReader(File.ReadAllText(file)));
 			GameDatabase.Instance.LoadGlobalConfig(new StringReader(File.ReadAllText(Path.Combine(res, "Stats", "GlobalConfig.txt"))));
@@ -150,6 +150,48 @@ namespace Tick.Tests
 			Assert.Equal(35, Damage.Calculate(null, hit, null, null));
 			Assert.Equal(35, Damage.Calculate(squire, hit, tinker, new AttackingUnitDamageStats(squire)));
 			Assert.Equal(31, Damage.Calculate(tinker, hit, squire, new AttackingUnitDamageStats(tinker)));
+		}
+
+		[Fact]
+		public void TutorialBattle1SquireWalksUpAndHitsTheEnemySquire()
+		{
+			// As GameModel.LoadOfflineGame builds it; a tutorial's inputs go in as player 0 (ClientGameUpdateQueue.WriteGameInput).
+			MainGameSceneInfo info = TutorialBattle1Manager.GetSceneInfo();
+			TimeManager.SecondsPerTick = info.SecondsPerTick;
+			var teams = info.CreateSinglePlayerTeams();
+			LoadShippedData(info.MapId);
+			var start = new Start { GameMode = new GameMode { type = GameMode.Type.Tutorial, Tutorial = new TutorialGameMode { WinningScore = (uint)info.KillsToWin } },
+				MatchId = "0", MapName = info.MapId, Teams = teams, RandomSeed = (uint)info.SinglePlayerRandomSeed };
+			var queue = new ClientGameUpdateQueue(true);
+			Logging.ConfigureLogging(new LogicLoggingQueue());
+			Game game = Game.CreateGame(start, 30, queue, TimeManager.SecondsPerTick, info.OfflineCountdownSeconds);
+			float time = 0;
+			Action<IncomingGameUpdate> send = update =>
+			{
+				queue.WriteInput(new WrappedIncomingGameUpdate { MatchId = "0", PlayerId = 0, Updates = { update } });
+				game.Step(time += 0.1f);
+			};
+			send(new IncomingGameUpdate { type = IncomingGameUpdate.Type.ReportLoadProgress, ReportLoadProgress = new LoadProgress { PlayerId = 1, Progress = 1 } });
+			send(new IncomingGameUpdate { type = IncomingGameUpdate.Type.ReportLoadProgress, ReportLoadProgress = new LoadProgress { PlayerId = 2, Progress = 1 } });
+			send(new IncomingGameUpdate { type = IncomingGameUpdate.Type.GameStateChanged, ChangeGameState = new GameStateChange { TargetState = GameStateChange.State.RunningLive } });
+			Assert.True(game.Running);
+
+			// DoStartTutorial: respawns off, the squire gets its energy; then UseMoveStep and UseShortSwordStep.
+			var tutorial = Assert.IsType<TutorialGame>(game);
+			tutorial.DisableRespawns();
+			TickLogic.Unit squire = game.GetUnit(1, 1), enemySquire = game.GetUnit(2, 1);
+			Assert.Equal(new Vector2i(4, 4), squire.TilePosition);
+			Assert.Equal(new Vector2i(3, 1), enemySquire.TilePosition);
+			squire.ApplyEnergyDelta(5.0f);
+			send(new IncomingGameUpdate { type = IncomingGameUpdate.Type.UseAbility, UseAbility = new UseAbility { PlayerId = 1, UnitId = 1, AbilityIndex = 0, TargetLocation = new Vector2i(3, 2) } });
+			while (time < 10 && (squire.TilePosition != new Vector2i(3, 2) || squire.IsMoving))
+				game.Step(time += 0.1f);
+			send(new IncomingGameUpdate { type = IncomingGameUpdate.Type.UseAbility, UseAbility = new UseAbility { PlayerId = 1, UnitId = 1, AbilityIndex = 1, TargetLocation = new Vector2i(3, 1) } });
+			for (float end = time + 2; time < end; )
+				game.Step(time += 0.1f);
+
+			Assert.Equal(new Vector2i(3, 2), squire.TilePosition);
+			Assert.True(enemySquire.Health < enemySquire.MaxHealth);
 		}
 	}
 }
