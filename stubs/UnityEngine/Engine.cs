@@ -115,9 +115,9 @@ namespace UnityEngine
 		/// <summary>Runs as many frames as cover the given seconds of unscaled time.</summary>
 		public static void RunSeconds(float seconds) { RunFrames((int)Math.Ceiling(seconds / FrameTime - 1e-4)); }
 
-		internal static void Broadcast(string message, object arg = null)
+		internal static void Broadcast(string message)
 		{
-			foreach (var mb in Behaviours()) if (!mb._destroyed && mb._gameObject.activeInHierarchy) Messages.Send(mb, message, arg);
+			foreach (var mb in Behaviours()) if (!mb._destroyed && mb._gameObject.activeInHierarchy) Messages.Send(mb, message, null);
 		}
 
 		internal static int WaitFrame { get { return _inFrame ? _frame : _frame - 1; } }

@@ -52,8 +52,6 @@ namespace UnityEngine
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
 
-		public bool CompareTag(string tag) { return this.tag == tag; }
-
 		public void SetActive(bool value)
 		{
 			if (_activeSelf == value) return;
@@ -159,13 +157,6 @@ namespace UnityEngine
 				}
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool received = false;
-			foreach (var mb in GetComponentsInChildren<MonoBehaviour>()) if (!mb._destroyed && Messages.Send(mb, methodName, value)) received = true;
-			if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 
 		public static GameObject Find(string name)
