@@ -66,8 +66,9 @@ public static class StartSceneHost
 		Engine.AddPrefab(UI.PathByScreen(path), fader);
 	}
 
-	private static void SetReference(ScreenFader fader, string field, object value)
+	/// <summary>Sets a script's inspector reference, as the scene or prefab that holds it does.</summary>
+	public static void SetReference(object script, string field, object value)
 	{
-		typeof(ScreenFader).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(fader, value);
+		script.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(script, value);
 	}
 }

@@ -11,8 +11,8 @@ public class ArmyManagementTutorialManager : LobbyTutorialManager {
 			if (LobbyTopBar.Instance != null) {
 				var rect = Coords.UiRectForWidget(LobbyTopBar.PlayButtonSprite);
 				UiRestrictor.Restrict(rect);
-				TutorialArrow.ShowAt2dPosition(new Vector2(rect.center.x, rect.center.y), 90f, false);
-				ScreenSpotlight.FadeIn(1f, new Vector2(rect.center.x, rect.center.y), 100, 150, kSpotlightBackgroundColor, kSpotlightDepth);
+				TutorialArrow.ShowAt2dPosition(rect.center, 90f, false);
+				ScreenSpotlight.FadeIn(1f, rect.center, 100, 150, kSpotlightBackgroundColor, kSpotlightDepth);
 			}
 		}
 

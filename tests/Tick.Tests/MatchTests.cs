@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using TickShared;
 using UnityEngine;
 using Xunit;
@@ -68,20 +67,16 @@ namespace Tick.Tests
 			new GameObject("Store").AddComponent<StorePanel>();
 			var pages = lobby.AddComponent<ArmyManagementPageControl>();
 			foreach (string page in new[] { "armyManagementPage", "lobbyPage", "storePage", "scoreScreenPage", "_playPage" })
-				SetReference(pages, page, new GameObject(page).AddComponent<UIPanel>());
+				StartSceneHost.SetReference(pages, page, new GameObject(page).AddComponent<UIPanel>());
 			lobby.AddComponent<UiRestrictor>();
 			var dialog = new GameObject("Dialog");
 			var button = new GameObject("Button");
 			button.AddComponent<BoxCollider>();
-			SetReference(dialog.AddComponent<ArmyManagementTutorialDialog>(), "_button", button.AddComponent<UIImageButton>());
-			SetReference(dialog.GetComponent<ArmyManagementTutorialDialog>(), "_buttonPulse", dialog.AddComponent<UISprite>());
-			SetReference(dialog.GetComponent<ArmyManagementTutorialDialog>(), "_debugButton", new GameObject("DebugButton"));
+			var script = dialog.AddComponent<ArmyManagementTutorialDialog>();
+			StartSceneHost.SetReference(script, "_button", button.AddComponent<UIImageButton>());
+			StartSceneHost.SetReference(script, "_buttonPulse", dialog.AddComponent<UISprite>());
+			StartSceneHost.SetReference(script, "_debugButton", new GameObject("DebugButton"));
 			lobby.AddComponent<ArmyManagementTutorialManager>();
-		}
-
-		static void SetReference(object script, string field, object value)
-		{
-			script.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(script, value);
 		}
 
 		void HandleFrame(TickApi.ServerOutbound frame)
