@@ -143,11 +143,14 @@ public class Ability : MonoBehaviour {
 
     public ICollection<Vector2i> ValidTargetTiles {
         get {
-            // Both caches share _cachedTilePosition. Reading one updates the position, so the
-            // other is only rebuilt if it was marked dirty.
-            if(_cachedValidTilesDirty || _cachedTilePosition != _attributes.TilePosition) {
-                ComputeValidTargetTiles();
+            // Both caches share _cachedTilePosition. A change of position marks both dirty
+            // before the position is updated.
+            if(_cachedTilePosition != _attributes.TilePosition) {
+                InvalidateTileCaches();
                 _cachedTilePosition = _attributes.TilePosition;
+            }
+            if(_cachedValidTilesDirty) {
+                ComputeValidTargetTiles();
             }
                 
             return _cachedValidTiles;
@@ -156,9 +159,12 @@ public class Ability : MonoBehaviour {
     
     public virtual ICollection<Vector2i> PotentialTargetTiles {
         get {
-            if(_cachedPotentialTilesDirty || _cachedTilePosition != _attributes.TilePosition) {
-                ComputePotentialTargetTiles();
+            if(_cachedTilePosition != _attributes.TilePosition) {
+                InvalidateTileCaches();
                 _cachedTilePosition = _attributes.TilePosition;
+            }
+            if(_cachedPotentialTilesDirty) {
+                ComputePotentialTargetTiles();
             }
             return _cachedPotentialTiles;
         }
