@@ -331,7 +331,7 @@ public class Analytics : MonoBehaviour {
         foreach(string key in requestParameters.Keys) {
             string appendable = key + "=" + requestParameters[key];
             signatureString += appendable;
-            urlString += appendable + "&";
+            urlString += key + "=" + Uri.EscapeDataString(requestParameters[key].ToString()) + "&";
         }
 
         signatureString += kMixpanelApiSecret;
