@@ -91,7 +91,7 @@ public class AnimationController : MonoBehaviour
         string stateNamePet = GetStateNamePet(animationTypes[i]);
 
         // Blend out the current animation if it's being played
-        if (AnimationTarget.IsPlaying(animationName) && animationName != stateName)
+        if (stateName != null && AnimationTarget.IsPlaying(stateName) && animationName != stateName)
         {
           AnimationTarget.Blend(stateName, 0, 0.15f);
           if (AnimationTargetPet != null)
