@@ -357,8 +357,6 @@ public class ArmyManagementInventoryManager : MonoBehaviour
     public void UpdateUnits(List<TickApi.Unit> responseUnits)
     {
         var newUnits = responseUnits.ConvertAll<Unit>(obj => Unit.CreateUnit(obj));
-        // RawUnits is set before the loop, so later removals from newUnits also change RawUnits,
-        // since both name the same list.
         RawUnits = newUnits;
 
         bool didAddNewDudes = false;
@@ -394,7 +392,8 @@ public class ArmyManagementInventoryManager : MonoBehaviour
                 if (currentUnit != null)
                 {
                     currentUnit.RaiseUnitDeleted();
-                    newUnits.RemoveAt(iU);
+                    // The grid takes its own unit off on UnitDeleted.
+                    _inventoryUnits.Remove(currentUnit);
                     didAddNewDudes = true;
                 }
             }
