@@ -10,6 +10,7 @@ public class AudioManager: MonoBehaviour
     private static AudioManager _instance;
     private static AudioSource _musicSource;
     private static bool _attenuationEnabled;
+    private static int _musicTrack;
     
     /// <summary>
     /// Fails when the resource path does not load as an AudioClip only if later code needs the
@@ -142,7 +143,7 @@ public class AudioManager: MonoBehaviour
         }
 
 		// in case a fade was happening
-        _instance.StopAllCoroutines();
+        _musicTrack++;
 
 		// the ambient music players should always be low priority
         _musicSource.priority = 0;
@@ -175,8 +176,14 @@ public class AudioManager: MonoBehaviour
 	{
         float startTime = Time.time;
         float endTime = startTime + duration;
+        int track = _musicTrack;
         for (;;) 
 		{
+            // A new music track ends a fade of the music source, so it keeps playing.
+            if (audioSource == _musicSource && track != _musicTrack)
+            {
+                yield break;
+            }
             if (Time.time > endTime) 
 			{
                 if (audioSource != null)
