@@ -36,6 +36,8 @@ public class ChestPage : OverlayPage
 
   private bool _pendingRequest;
 
+  private bool _showingGem;
+
   private GameObject _chest3dRoot;
   private GameObject _chest;
   private Renderer[] _chestRenderers;
@@ -130,6 +132,12 @@ public class ChestPage : OverlayPage
     Destroy(_chest3dRoot);
   }
 
+  protected virtual void OnDisable()
+  {
+    // Deactivation stops a reveal in progress, so the next click may start one again.
+    _showingGem = false;
+  }
+
   protected virtual void Update()
   {
     Coords.SetCameraViewportRect(_chestCamera, _cameraRect);
@@ -182,13 +190,13 @@ public class ChestPage : OverlayPage
 
   private void TransitionToNextGem()
   {
-    if (_gems == null)
+    if (_gems == null || _showingGem)
     {
       return;
     }
 
-    // Restarting the coroutine by name cancels any reveal in progress before starting the next
-    // one.
+    // Clicks are ignored while a reveal is in progress, so each reveal runs to completion before
+    // the next one starts.
     if (_gemIndex < _gems.Count - 1)
     {
       StopCoroutine("ShowGem");
@@ -229,6 +237,7 @@ public class ChestPage : OverlayPage
   /// </summary>
   private IEnumerator ShowGem()
   {
+    _showingGem = true;
     if (_gemIndex == -1)
     {
       Dictionary<string, object> chest = PricingUpgradeConf.GetStoreChest(_chestName);
@@ -269,6 +278,7 @@ public class ChestPage : OverlayPage
     fadeInHash.Add("alpha", 1f);
     fadeInHash.Add("time", kFadeDuration);
     iTween.FadeTo(_gemDisplay, fadeInHash);
+    _showingGem = false;
   }
 
   private void HandleFrameReceived(ServerOutbound frame)
