@@ -28,6 +28,7 @@ public sealed class ConfigManager : MonoBehaviour
     private static bool _pveOnly;
 
     private Dictionary<ConfigKey, ConfigValue> _configValues;
+    private Dictionary<ConfigKey, string> _pendingVersions = new Dictionary<ConfigKey, string>();
     
 
     /*
@@ -53,6 +54,14 @@ public sealed class ConfigManager : MonoBehaviour
         }
 
         _instance._configValues[key].Value = obj;
+        if (_instance._pendingVersions.ContainsKey(key))
+        {
+            if (string.IsNullOrEmpty(version))
+            {
+                version = _instance._pendingVersions[key];
+            }
+            _instance._pendingVersions.Remove(key);
+        }
         if (!string.IsNullOrEmpty(version))
         {
             _instance._configValues[key].Version = version;
@@ -402,8 +411,8 @@ public sealed class ConfigManager : MonoBehaviour
         // A value whose Version matches but whose content is null is fetched again.
         if (value == null || value.Value == null || value.Version != version)
         {
-            // The version is stored before the data arrives, so a later check with the same
-            // version treats the stub as current unless its value is still null.
+            // For an entry without data the version is stored before the data arrives, so a later
+            // check with the same version treats the stub as current unless its value is still null.
             AddStubConfig(key, version);
             return true;
         }
@@ -412,7 +421,7 @@ public sealed class ConfigManager : MonoBehaviour
 
     /// <summary>
     /// Creates or updates the cached entry with the new version and no data, keeping the subclass
-    /// type that matches the key.
+    /// type that matches the key. An entry that holds data keeps its version until new data is set.
     /// </summary>
     private void AddStubConfig(ConfigKey key, string version)
     {
@@ -432,9 +441,14 @@ public sealed class ConfigManager : MonoBehaviour
                 oldValue = new ConfigValue(version, key, null);
             }
         }
+        else if (oldValue.Value != null && oldValue.Version != version)
+        {
+            _pendingVersions[key] = version;
+        }
         else
         {
             oldValue.Version = version;
+            _pendingVersions.Remove(key);
         }
 
         _configValues[key] = oldValue;
