@@ -97,6 +97,7 @@ public class DebugServerMenu : OverlayPage {
 			// leaves the socket alone.
 			if (GameSocket.Url != url) {
 				GameSocket.Deactivate();
+				Preferences.HostUrl = url;
 				GameSocket.Activate();
 			}
 			return;
@@ -115,6 +116,7 @@ public class DebugServerMenu : OverlayPage {
 		if (GameSocket.Url != newUrl) {
 			GameSocket.Deactivate();
 			GameSocket.Invalidate();
+			Preferences.HostUrl = newUrl;
 			GameSocket.Activate();
 		}
 	}
