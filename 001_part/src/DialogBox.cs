@@ -57,6 +57,7 @@ public class DialogBox : MonoBehaviour {
 	public static void Show(string text, Position position = Position.Center, string buttonText = "", bool fadeDialog = false, 
 		                        bool fadeTextIn = false, bool fadeTextOut = false) {
 		_instance.StopAllCoroutines();
+		_captionInstance.StopAllCoroutines();
 		if (position == Position.BottomCaption || position == Position.BottomCaptionWithTween) {
 			// The caption must be active before it can run the coroutine that fills it.
 			_captionInstance.gameObject.SetActive(true);
@@ -91,6 +92,7 @@ public class DialogBox : MonoBehaviour {
 				TweenTo(new Vector3(0, -1, 0), kBottomTweenDuration);
 			}
 			_captionInstance._label.text = text;
+			_captionInstance._buttonLabel.text = buttonText;
 			// Empty button text hides both the button and its pulse.
 			_captionInstance._button.SetActive(buttonText != string.Empty);
 			_captionInstance._buttonPulse.enabled = buttonText != string.Empty;
