@@ -224,7 +224,7 @@ public class InventoryItem : UnitItem
         // direction scrolls the panel for the rest of the press.
         var angle = Mathf.Abs(Vector2.Angle(new Vector2(0, 1), delta));
 
-        if (!_scrollStarted && angle > kMinScrollAngle && angle < kMaxScrollAngle)
+        if (!_scrollStarted && angle >= kMinScrollAngle && angle < kMaxScrollAngle)
         {
             ArmyManagementInventoryManager.Instance.SelectedUnit = Unit;
             ArmyManagementInventoryManager.Instance.StartDragInteractionFromItem(this);
