@@ -395,7 +395,7 @@ public class InventoryPanel : MonoBehaviour {
   
   void HandleScrollCompleted() { 
     // Change to whatever page we ended up on 
-    int targetPageIndex = Mathf.Clamp(_pageIndexFromScrollPosition, 0, _numPages);
+    int targetPageIndex = Mathf.Clamp(_pageIndexFromScrollPosition, 0, _lastPageIndex);
     ChangePageIndex(targetPageIndex);
 
     // Go through any page range that's not inside the new page index, and de-cycle those items
