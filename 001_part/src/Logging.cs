@@ -144,6 +144,7 @@ public class Logging
     [Conditional("DEVELOPMENT")]
     public static void LogDebug(Category category, string message)
     {
+        Initialize();
         if (IsCategoryEnabled(category))
         {
             Log(Severity.Debug, category, message);
