@@ -116,7 +116,7 @@ public class MainGameTopBarPortrait : MonoBehaviour {
         iTween.ValueTo(gameObject, respawnOverlayFadeArgs);
 
         Hashtable imageFadeArgs = new Hashtable();
-        imageFadeArgs.Add("alpha", 0f);
+        imageFadeArgs.Add("alpha", 1f);
         imageFadeArgs.Add("time", kRespawnOverlayFadeDuration);
         imageFadeArgs.Add("easetype", iTween.EaseType.linear);
         iTween.FadeTo(_unitImage.gameObject, imageFadeArgs);
