@@ -672,11 +672,13 @@ public sealed class MatchManager : MonoBehaviour
                     // non-null until the state returns to Ready, and Ready also clears it.
                     if (_matchRequest.TickMatchmaker.RequestChallenge != null)
                     {
+                        _matchRequest.TickMatchmaker.RequestChallenge.ClientStatsVersion = ConfigManager.GetConfig(ConfigKey.ClientStats).Version;
                         ChangeReadyState(ReadyStateEnum.RequestingChallenge);
                         GameSocket.Send(_matchRequest);
                     }
                     else if (_matchRequest.TickMatchmaker.RequestMatch != null)
                     {
+                        _matchRequest.TickMatchmaker.RequestMatch.ClientStatsVersion = ConfigManager.GetConfig(ConfigKey.ClientStats).Version;
                         ChangeReadyState(ReadyStateEnum.RequestingMatch);
                         GameSocket.Send(_matchRequest);
                     }
