@@ -59,7 +59,7 @@ public class ObbDownloader : MonoBehaviour
         // This is kind of silly, but we wait a little bit of time until OnGUI has definitely triggered
         // the download process, so that _downloading is actually true if it was going to trigger.
         // It should only be true here if something went wrong.
-        yield return 1.0f;
+        yield return new WaitForSeconds(1.0f);
         // Clearing the flag lets OnGUI retry the download if the main OBB still has not appeared.
         _downloading = false;
     }
