@@ -160,9 +160,9 @@ public class Overlay : MonoBehaviour
 		// Buttons are deactivated once fully transparent so that invisible buttons take no clicks.
 		_backButton.SetActive(_backButtonSprite.alpha > 0f);
 		_closeButton.SetActive(_closeButtonSprite.alpha > 0f);
-		// Peek throws when the stack is empty, and the stack stays empty until the first
-		// DoPushPage runs, so the null branch below is never reached that way.
-		OverlayPage overlayPage = _pageStack.Peek();
+		// PeekPage returns null while the stack is empty, and the stack stays empty until the
+		// first DoPushPage runs, so the title is cleared until then.
+		OverlayPage overlayPage = PeekPage();
 		if (overlayPage != null)
 		{
 			_titleLabel.SetFormat(overlayPage.Title, overlayPage.Values);
