@@ -32,12 +32,14 @@ public abstract class OverlayTab : MonoBehaviour
 		// StartCoroutine fails on an inactive object, and a hidden tab has nothing to fade anyway.
 		if (base.gameObject.activeInHierarchy)
 		{
-			StartCoroutine(DoFadeOut());
+			StartCoroutine("DoFadeOut");
 		}
 	}
 
 	public void FadeIn()
 	{
+		// A fade-out still running would hide the tab again once it ends.
+		StopCoroutine("DoFadeOut");
 		base.gameObject.SetActive(true);
 		UI.SetAlphaRecursively(base.gameObject, 0f);
 		Hashtable args = new Hashtable();
