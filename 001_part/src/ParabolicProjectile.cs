@@ -75,17 +75,17 @@ public class ParabolicProjectile : Projectile {
 
 		// Coefficients of the quadratic in launch velocity, from the peak height v^2 / (-2g) plus
 		// the endpoint y(time) = yEnd.
-		float a = 0.5f * (max - y0);
-		float b = -2.0f / time;
-		float c = 2.0f * (yEnd - max) / (time * time);
+		float a = 0.25f / (max - y0);
+		float b = -1.0f / time;
+		float c = (yEnd - y0) / (time * time);
 
 		// Positive root of a*v^2 + b*v + c = 0, the launch speed whose peak lands exactly at max.
-		// Since a >= 0.5 (max is at least 1 above yEnd and above y0) and c < 0, the discriminant
-		// is positive. A zero _duration divides by zero here.
+		// Since max is at least 1 above yEnd and above y0, the discriminant is positive.
+		// A zero _duration divides by zero here.
 		_velocityInitialY = (-b + Mathf.Sqrt(b * b - 4.0f * a * c)) / (2.0f * a);
 		// Gravity that brings the arc back down to yEnd at t = time. E.g. y0 = 0, max = 2, yEnd =
 		// 0, time = 1 gives v = 8 and g = -16, and the peak v*v / (2*-g) = 2.
-		_gravity          = 2.0f * (yEnd - max - _velocityInitialY * time) / (time * time);
+		_gravity          = 2.0f * (yEnd - y0 - _velocityInitialY * time) / (time * time);
 
 		// Horizontal speed uses the full 3D distance while _direction below is flattened, so the
 		// horizontal path can fall short of the target when heights differ.
