@@ -125,11 +125,11 @@ public static class PricingUpgradeConf {
     }
 
     /// <summary>
-    /// Needs chest data loaded by UpdateConfs first, since _chestConf has no lazy loader.
+    /// Returns null until UpdateConfs has loaded the chest data, since _chestConf has no lazy loader.
     /// </summary>
     static public Dictionary<string, object> GetStoreChest(string chestName)
     {
-        if (chestName == null || !_chestConf.ContainsKey(chestName)) {
+        if (chestName == null || _chestConf == null || !_chestConf.ContainsKey(chestName)) {
             return null;
         }
         return _chestConf[chestName] as Dictionary<string, object>;
