@@ -64,7 +64,7 @@ public class ProfileEmailPage : OverlayPage
 
 	private void HandleEmailValidatedChanged(bool validated)
 	{
-		if (validated)
+		if (validated && IsActive)
 		{
 			// Validation can finish while this page is still open. The profile overlay then
 			// replaces this whole overlay.

@@ -40,7 +40,7 @@ public class ProfileValidatingPage : OverlayPage
 		{
 			ParentOverlay.Close();
 			// Same follow-up as in ProfileEmailPage, which may also be alive underneath this page
-			// and react to the same event.
+			// but reacts to the event only while it is active.
 			OverlayManager.PushOverlay(BlankOverlay.Create(), PlayerProfileOverlayPage.Create(), -4.5f);
 		}
 	}
