@@ -32,6 +32,7 @@ public class ProgressSpinner : MonoBehaviour
         // Progress starts at zero, and the spinner begins fully transparent so the fade-in always
         // starts from invisible.
         _innerCircle.fillAmount = 0f;
+        StopAllCoroutines();
         gameObject.SetActive(true);
 
         UI.SetAlphaRecursively(gameObject, 0.0f);
