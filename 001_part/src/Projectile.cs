@@ -169,8 +169,9 @@ public class Projectile : MonoBehaviour {
 			// Sticking happens only once. StickAfterCheck is cleared, so later frames return
 			// early, and the last position update below runs this one frame.
 			if (_targetUnit != null && StickAfterDuration && LiveAfterDuration > 0f && StickAfterCheck) {
-				// Needs the target's ReceiveEffectSpawn to be set.
-				this.transform.parent = _targetUnit.ReceiveEffectSpawn.transform;
+				// Uses the target's ReceiveEffectSpawn, or the unit itself when it is not set.
+				this.transform.parent = _targetUnit.ReceiveEffectSpawn != null ?
+					_targetUnit.ReceiveEffectSpawn.transform : _targetUnit.transform;
 				StickAfterCheck = false;
 			} else {
 				return;
