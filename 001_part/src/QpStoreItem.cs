@@ -62,7 +62,7 @@ public class QpStoreItem : MonoBehaviour
         else
         {
             _quantityLabel.SetFormat("iap_page_free_qp_title");
-            _costLabel.SetValue("iap_page_free_qp_cost");
+            _costLabel.SetFormat("iap_page_free_qp_cost");
             _descriptionLabel.SetFormat("iap_page_free_qp_description");
             _bonusLabel.SetFormat(string.Empty);
         }
