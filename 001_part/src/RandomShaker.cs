@@ -26,8 +26,14 @@ public class RandomShaker : MonoBehaviour
 			// At the default amount of 0.3 and decay of 0.2, the intensity drops to 0.1, then to
 			// zero or below, so a shake lasts two frames.
 			ShakeIntensity -= ShakeDecay;
+			if(ShakeIntensity <= 0)
+				transform.rotation = OriginalRot;
 		}
-		// This runs every frame, so the shake restarts from the current rotation each time.
+	}
+
+	void Start ()
+	{
+		// This runs once, so the shake starts from the initial rotation.
 		DoShake();
 	}
 
