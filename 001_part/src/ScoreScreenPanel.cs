@@ -138,6 +138,10 @@ public class ScoreScreenPanel : MonoBehaviour {
 					{
 						langFormat += " + {3}{4}";
 					}
+					else if ( qp > 0 )
+					{
+						langFormat = "{0}: {3}{4}";
+					}
 
                     if (earnedRewards > 0)
                     {
