@@ -95,7 +95,7 @@ public class ScreenFader : MonoBehaviour
             UI.SetAlphaRecursively(fadableObject, alpha);
         }
         
-        if (_state == State.FadingIn)
+        else if (_state == State.FadingIn)
         {
             if (alpha >= 1)
             {
