@@ -88,8 +88,11 @@ public class SignUpForgotPage : OverlayPage
 			return;
 		}
 
-		// Unlike the other pages, there is no ApiModule check here, so MmppUser is read from every
-		// frame that arrives while this page is active.
+		// As on the other pages, frames of other API modules are skipped.
+		if (frame.ApiModule != ServerOutbound.ApiModuleEnum.MmppUser)
+		{
+			return;
+		}
 		MmppUserResponse.ResponseEnum responseEnum = frame.MmppUser.Response;
 		switch (responseEnum)
 		{
