@@ -13,6 +13,7 @@ public class TierSprite : MonoBehaviour {
     public void ChangeToUnit(TickShared.ClientUnitStats unit) {
         if(null == unit) {
             _sprite.enabled = false;
+            _collider.enabled = false;
             return;
         }
 
@@ -20,6 +21,7 @@ public class TierSprite : MonoBehaviour {
         // The badge shows only for tiers 1 to 3; other tiers hide the sprite but still set its
         // name.
         _sprite.enabled = tier > 0 && tier < 4;
+        _collider.enabled = _sprite.enabled;
         _sprite.spriteName = "icon_tier_" + tier;
         _sprite.MakePixelPerfect();
 
