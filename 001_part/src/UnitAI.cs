@@ -154,9 +154,9 @@ public class UnitAI : MonoBehaviour {
         {
             // Walk the path until we come across a tile that can target our target
             var startIndex = 1;
-            // Scans from the tile nearest the target back toward the start, keeping the
-            // farthest-along tile that is still in range; path[0] is the unit's own tile.
-            for (var i = path.Count - 2; i >= 0; i--)
+            // Scans from the start toward the target, keeping the first tile that is
+            // in range; path[0] is the unit's own tile.
+            for (var i = 1; i <= path.Count - 2; i++)
             {
                 var tile = path[i];
                 var currentRange = _currentAbility.CheckRange(tile, _currentTarget.TilePosition);
@@ -219,9 +219,9 @@ public class UnitAI : MonoBehaviour {
                 }
             }
         }
-        else
+        else if (abilityPool.Count > 0)
         {
-            // An empty pool makes this index -1 and throws.
+            // An empty pool leaves the result null.
             result = abilityPool[Mathf.Min(abilityPool.Count - 1, kDeterministicAbilityIndices[_currentChoiceIndex])];
             _currentChoiceIndex = (_currentChoiceIndex + 1) % kDeterministicAbilityIndices.Length;
         }
