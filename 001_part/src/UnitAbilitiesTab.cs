@@ -124,9 +124,9 @@ public class UnitAbilitiesTab : OverlayTab {
     height *= 1f + _unitCameraPadding;
     
     var fov = _unitCamera.fieldOfView;
-    // Mathf.Tan takes radians while fieldOfView is in degrees, so the distance follows the raw
-    // number; e.g. extents.y 1 with padding gives height 2, and fov 60 gives z = -1 / tan(60).
-    var z = - height / 2f / Mathf.Tan(fov);
+    // Mathf.Tan takes radians while fieldOfView is in degrees, so half the angle is converted
+    // first; e.g. extents.y 1 with padding gives height 2, and fov 60 gives z = -1 / tan(30 deg).
+    var z = - height / 2f / Mathf.Tan(fov * 0.5f * Mathf.Deg2Rad);
     _unitCamera.transform.localPosition = _unitCamera.transform.localPosition.ModifyZ(z);
   }
 
