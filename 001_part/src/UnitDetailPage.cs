@@ -80,6 +80,7 @@ public class UnitDetailPage : OverlayTabPage
     int _predictedBalance;
     int _currentBalance;
     StateEnum _state;
+    bool _addUnitPending;
 
     public event ButtonClickedDelegate ContinueButtonClicked;
     public event ButtonClickedDelegate RecruitButtonClicked;
@@ -462,6 +463,7 @@ public class UnitDetailPage : OverlayTabPage
                 _currentBalance = Preferences.Bp;
                 TickApi.ServerInbound request = RequestFactory.CreateManagerRequest(TickApi.TickManager.FunctionEnum.AddUnit);
                 request.TickManager.AddUnit.Currency = TickApi.CurrencyEnum.Bp;
+                _addUnitPending = true;
                 request.TickManager.AddUnit.UnitId = tickObjectName;
                 GameSocket.Send(request);
             }
@@ -493,6 +495,7 @@ public class UnitDetailPage : OverlayTabPage
                 _currentBalance = Preferences.Qp;
                 TickApi.ServerInbound request = RequestFactory.CreateManagerRequest(TickApi.TickManager.FunctionEnum.AddUnit);
                 request.TickManager.AddUnit.Currency = TickApi.CurrencyEnum.Qp;
+                _addUnitPending = true;
                 request.TickManager.AddUnit.UnitId = tickObjectName;
                 GameSocket.Send(request);
                 Dictionary<string,object> eventMap = new Dictionary<string, object>();
@@ -554,12 +557,13 @@ public class UnitDetailPage : OverlayTabPage
 
     void HandleFrameReceived(TickApi.ServerOutbound frame)
     {
-        // Every page that is alive gets every manager frame, so a reply may belong to a request
-        // sent from a different page.
+        // Every page that is alive gets every manager frame, so a recruit reply is handled only by
+        // the page that sent the request, and a level-up reply only by a page showing a unit.
         if (frame.ApiModule == TickApi.ServerOutbound.ApiModuleEnum.TickManager)
         {
-            if (frame.TickManager.Response == TickManagerResponse.ResponseEnum.AddUnit)
+            if (frame.TickManager.Response == TickManagerResponse.ResponseEnum.AddUnit && _addUnitPending)
             {
+                _addUnitPending = false;
                 Dictionary<string, object> eventMap = new Dictionary<string,object>();
                 eventMap["currency"] = _selectedCurrency.ToString();
                 eventMap["price"] = _selectedCost;
@@ -596,7 +600,7 @@ public class UnitDetailPage : OverlayTabPage
                     }
                 }
             }
-            else if(frame.TickManager.Response == TickManagerResponse.ResponseEnum.LevelUnit)
+            else if(frame.TickManager.Response == TickManagerResponse.ResponseEnum.LevelUnit && _unit != null)
             {
                 bool success = frame.TickManager.LevelUnit.Result;
                 LevelUnitResponse.ErrorEnum error = frame.TickManager.LevelUnit.Error;
