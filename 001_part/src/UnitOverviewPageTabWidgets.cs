@@ -20,6 +20,7 @@ public abstract class UnitOverviewPageTabWidgets : MonoBehaviour
     /// </summary>
     public void Show(bool instant)
     {
+        StopCoroutine("DoHide");
         if (instant)
         {
             UI.SetAlphaRecursively(gameObject, 1f);
@@ -40,7 +41,7 @@ public abstract class UnitOverviewPageTabWidgets : MonoBehaviour
         // Input is turned off right away, while the object stays active until the fade has
         // finished.
         IsActive = false;
-        StartCoroutine(DoHide(instant));
+        StartCoroutine("DoHide", instant);
     }
 
     private IEnumerator DoHide(bool instant)
@@ -58,8 +59,7 @@ public abstract class UnitOverviewPageTabWidgets : MonoBehaviour
             yield return new WaitForSeconds(kFadeDuration);
         }
         // Deactivating at the end of the fade keeps a hidden tab from drawing or taking clicks.
-        // This coroutine is not cancelled if Show runs during the fade, so the tab can still be
-        // deactivated after it.
+        // Show stops this coroutine if it runs during the fade, so a shown tab stays active.
         gameObject.SetActive(false);
     }
 }
