@@ -50,6 +50,7 @@ public class UnitSpeechBubble : MonoBehaviour
                 return bubble;
             }
             // Otherwise, fade out and create a new one
+            bubble._active = false;
             bubble.StartCoroutine(bubble.FadeOutAndDestroy());
         }
         
