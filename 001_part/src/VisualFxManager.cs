@@ -12,12 +12,16 @@ public class VisualFxManager
 	private MonoBehaviour _coroutineRunner;
 	private float _projectileLiveAfterDuration;
 
+	private class CoroutineRunner : MonoBehaviour
+	{
+	}
+
 	public VisualFxManager()
 	{
 		_visualObjects = new Dictionary<int, GameObject>();
 		// Coroutines need a MonoBehaviour host, so this object runs every RemoveAfterDuration
 		// timer.
-		_coroutineRunner = new GameObject("VisualFxManagerCoroutines").AddComponent<MonoBehaviour>();
+		_coroutineRunner = new GameObject("VisualFxManagerCoroutines").AddComponent<CoroutineRunner>();
 	}
 
 	public void ProcessVisualFxAppliedUnit(VisualFxAppliedUnit update)
