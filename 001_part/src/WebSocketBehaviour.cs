@@ -188,7 +188,12 @@ public class WebSocketBehaviour : MonoBehaviour
 			if (MessageReceived != null)
 			{
 				while (_messagesToProcess.Count > 0)
-					MessageReceived(_messagesToProcess.Dequeue());
+				{
+					string message;
+					lock (_messagesToProcess)
+						message = _messagesToProcess.Dequeue();
+					MessageReceived(message);
+				}
 			}
 		}
 
@@ -199,7 +204,12 @@ public class WebSocketBehaviour : MonoBehaviour
 			if (BinaryMessageReceived != null)
 			{
 				while (_binaryMessagesToProcess.Count > 0)
-					BinaryMessageReceived(_binaryMessagesToProcess.Dequeue());
+				{
+					byte[] data;
+					lock (_binaryMessagesToProcess)
+						data = _binaryMessagesToProcess.Dequeue();
+					BinaryMessageReceived(data);
+				}
 			}
 		}
 
@@ -249,26 +259,27 @@ public class WebSocketBehaviour : MonoBehaviour
 			yield return StartCoroutine(GameSocket.GetIpAddress());
 
 		// Keep going until we're connected.
-		while (_socket == null || _socket.ReadyState != WsState.OPEN)
+		bool hostChanged = _socket != null && _socket.Url.AbsoluteUri != _url;
+		while (hostChanged || _socket == null || _socket.ReadyState != WsState.OPEN)
 		{
+			hostChanged = false;
+			// Flags are cleared after the previous socket is closed and before the new attempt
+			// starts, so an event raised before this point by the previous socket is dropped.
 			if (_socket == null || _socket.Url.AbsoluteUri != _url)
 			{
 				// A new socket is built on the first pass or when the target URL has changed;
 				// otherwise the existing one is closed and reconnected.
+				if (_socket != null)
+					_socket.Close();
+				ResetEventFlags();
 				_socket = new WebSocket(_url, GameSocket.IpAddress, HandleSocketOpen, HandleSocketMessage, HandleSocketError, HandleSocketClose, new string[0]);
 			}
 			else
 			{
 				_socket.Close();
+				ResetEventFlags();
 				_socket.Connect();
 			}
-
-			// Flags are cleared after the new attempt starts, so an event raised before this point
-			// by the previous socket is dropped.
-			_didOpenEventOccur = false;
-			_didErrorEventOccur = false;
-			_didCloseEventOccur = false;
-			_didReceivePong = false;
 
 			// Wait for the connection result.
 			yield return new WaitForSeconds(kConnectionTimeOutSeconds);
@@ -286,6 +297,14 @@ public class WebSocketBehaviour : MonoBehaviour
 		}
 
 		_isAttemptingConnection = false;
+	}
+
+	private void ResetEventFlags()
+	{
+		_didOpenEventOccur = false;
+		_didErrorEventOccur = false;
+		_didCloseEventOccur = false;
+		_didReceivePong = false;
 	}
 
 	#endregion
@@ -319,10 +338,12 @@ public class WebSocketBehaviour : MonoBehaviour
 		switch (message.Type)
 		{
 			case Opcode.TEXT:
-				_messagesToProcess.Enqueue(message.Data);
+				lock (_messagesToProcess)
+					_messagesToProcess.Enqueue(message.Data);
 				break;
 			case Opcode.BINARY:
-				_binaryMessagesToProcess.Enqueue(message.RawData);
+				lock (_binaryMessagesToProcess)
+					_binaryMessagesToProcess.Enqueue(message.RawData);
 				break;
 			case Opcode.PONG:
 				// Round trip measured from the last SendPing; a pong with no prior ping reads an
