@@ -261,7 +261,7 @@ namespace TickLogic
 				ExecuteStarted();
 
 				// No multi-frame logic so this can jump to finished
-				ChangeStatus(AbilityStatus.Finished);
+				FinishCommand();
 			}
 		}
 
