@@ -170,7 +170,7 @@ namespace TickLogic
                     Ability ability = unit.Abilities[j];
                     if (ability != null)
                     {
-                        if (ability.Stats.Targetability.CheckTargetRequirements(tile, enemyUnit.Tile, enemyUnit, unit, _commander.Game.Map.Shared) == Targetability.TargetResult.Allowed)
+                        if (ability.Stats.Targetability.CheckTargetRequirements(tile, enemyUnit.Tile, unit, enemyUnit, _commander.Game.Map.Shared) == Targetability.TargetResult.Allowed)
                         {
                             totalValue += _commander.PredictMainDamagePercentage(ability, unit, enemyUnit, tile, enemyUnit.Tile);
                         }
