@@ -655,7 +655,7 @@ namespace TickLogic
             float repeatInterval = Stats.RepeatDelay;
 
             // With no application limit the effect runs once, then waits the whole duration before
-            // it expires.
+            // it expires, or stays until removed when the duration is unlimited.
             if (Stats.MaxApplyCount == 0)
             {
                 repeatInterval = Stats.Duration;
@@ -674,6 +674,11 @@ namespace TickLogic
                     _willApplyEffect(this);
                 }
                 PerformApplyEffect(_target, applyCount, ticksElapsed, (float)repeatInterval);
+
+                if (Stats.MaxApplyCount == 0 && Stats.Duration < 0.0f)
+                {
+                    yield break;
+                }
 
                 yield return new WaitForSeconds(repeatInterval * Game.SecondsPerTick);
 
