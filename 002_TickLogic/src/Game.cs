@@ -1149,9 +1149,9 @@ namespace TickLogic
 
         private void ExitPaused()
         {
-            // Uses total real time, so for example pausing at total 50 and resuming at total 80
-            // adds 30 paused seconds.
-            _pausedSeconds += (_totalElapsedSeconds - _pauseStartSeconds);
+            // The pause start is game time, so total real time minus it is all paused time so far;
+            // for example a first pause at total 50 resumed at total 80 gives 30 paused seconds.
+            _pausedSeconds = (_totalElapsedSeconds - _pauseStartSeconds);
         }
 
         private void StartGame()
