@@ -59,6 +59,16 @@ namespace TickLogic
 
         private void HandleOccupyingUnitUpdated(Tile tile)
         {
+            // A mine cleared after arming stops listening and does not lock on.
+            if (!_isActive)
+            {
+                foreach (Tile adjacent in _adjacentTiles)
+                {
+                    adjacent.OccupyingUnitUpdated -= HandleOccupyingUnitUpdated;
+                }
+                return;
+            }
+
             if (tile.OccupyingUnit != null)
             {
                 StartCoroutine(LockOn());
