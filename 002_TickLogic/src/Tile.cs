@@ -125,7 +125,7 @@ namespace TickLogic
 					{
 						Effect effect = Effect.CreateInstance(Game, null, null, effectName);
 						effect.Owner = this;
-						effect.Apply(this);
+						effect.Apply(newUnit);
 					}
 				}
 			}
