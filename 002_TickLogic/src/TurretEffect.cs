@@ -29,8 +29,8 @@ namespace TickLogic
             base.Update();
 
             Unit target = null;
-            // A zero _lastShot means no usable ability was set up, so the turret never fires.
-            if (_lastShot > 0 && Game.ElapsedSeconds > _lastShot + _timeBetween)
+            // Without a usable ability the turret never fires.
+            if (_ability != null && Game.ElapsedSeconds > _lastShot + _timeBetween)
             {
                 target = SelectTarget();
             }
@@ -139,11 +139,12 @@ namespace TickLogic
             Tile targetTile = target.Tile;
             Tile sourceTile = _targetTile;
 
+            // The cooldown restarts on every shot.
+            _lastShot = Game.ElapsedSeconds;
+
             ProjectileAbilityStats projStats = _ability.Stats as ProjectileAbilityStats;
             if (targetTile != null && sourceTile != null && projStats != null)
             {
-                // The cooldown restarts only when a projectile is actually launched.
-                _lastShot = Game.ElapsedSeconds;
 
                 float distance = Vector2.Distance(sourceTile.TileCenterPosition, targetTile.TileCenterPosition);
                 float projectileDuration = projStats.ComputedApplyEffectDelaySeconds(distance);
