@@ -1042,6 +1042,11 @@ namespace TickLogic
                     _abilitiesEnabled[i] = true;
                 }
             }
+            else
+            {
+                _baseAbilities = new Ability[0];
+                _abilitiesEnabled = new bool[0];
+            }
             _availableAbilities = _baseAbilities.Clone() as Ability[];
             UpdateMinimumAbilityEnergy();
         }
