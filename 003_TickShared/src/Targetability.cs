@@ -572,8 +572,8 @@ namespace TickShared
                     CanTargetMaxHealth = CanTargetMaxHealth,
                     CanTargetMaxEnergy = CanTargetMaxEnergy,
                     AppliesDamageEffect = AppliesDamageEffect,
-                    MustTargetEffects = new List<string>(MustTargetEffects),
-                    NonTargetableEffects = new List<string>(NonTargetableEffects),
+                    MustTargetEffects = MustTargetEffects != null ? new List<string>(MustTargetEffects) : new List<string>(),
+                    NonTargetableEffects = NonTargetableEffects != null ? new List<string>(NonTargetableEffects) : new List<string>(),
                     CanBeMaxHealth = CanBeMaxHealth,
 
                     ThisTargetType = (AbilityTargetResolution.TargetType)ThisTargetType,
