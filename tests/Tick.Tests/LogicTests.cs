@@ -192,6 +192,51 @@ namespace Tick.Tests
 
 			Assert.Equal(new Vector2i(3, 2), squire.TilePosition);
 			Assert.True(enemySquire.Health < enemySquire.MaxHealth);
+			// The client's ability is usable again only once the game reports it finished.
+			var output = new List<OutgoingGameUpdate>();
+			for (OutgoingGameUpdate update; (update = queue.ReadGameOutput()) != null; )
+				output.Add(update);
+			Assert.Contains(output, u => u.type == OutgoingGameUpdate.Type.AbilityFinished && u.AbilityFinished.UnitId == 1 && u.AbilityFinished.AbilityIndex == 1);
+		}
+
+		static Game StartMatch(SingleThreadedGameQueue queue, ref float time)
+		{
+			LoadShippedData();
+			Game game = CreateMatch(queue, 100);
+			while (!game.Running)
+				game.Step(time += 0.05f);
+			return game;
+		}
+
+		[Fact]
+		public void AnUnlimitedEffectWithoutRepeatsIsAppliedOnce()
+		{
+			float time = 0;
+			Game game = StartMatch(new SingleThreadedGameQueue(), ref time);
+			// As a tile's or a dying unit's effects are applied: impassableeffect lasts until cleared (-1) and has no count.
+			TickLogic.Effect impassable = TickLogic.Effect.CreateInstance(game, null, null, "impassableeffect");
+			int applied = 0;
+			impassable.WillApplyEffect += effect => applied++;
+			impassable.Apply(game.Map.TileAt(new Vector2i(1, 1)));
+			for (int frame = 0; frame < 20; frame++)
+				game.Step(time += 0.05f);
+			Assert.Equal(1, applied);
+		}
+
+		[Fact]
+		public void GameTimeResumesWhereEachPauseStopped()
+		{
+			float time = 0;
+			Game game = StartMatch(new SingleThreadedGameQueue(), ref time);
+			for (int pause = 0; pause < 2; pause++)
+			{
+				game.Step(time += 1);
+				float paused = game.ElapsedSeconds;
+				game.ChangeState(new GameStateChange { TargetState = GameStateChange.State.PAUSED });
+				game.Step(time += 10);
+				game.ChangeState(new GameStateChange { TargetState = GameStateChange.State.RUNNING });
+				Assert.Equal(paused, game.ElapsedSeconds, 3);
+			}
 		}
 	}
 }
