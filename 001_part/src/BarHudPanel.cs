@@ -115,7 +115,7 @@ public class BarHudPanel : MonoBehaviour {
 
 	protected virtual void Awake () {
 		Instance = this;
-		_numAbilitiesShowing = 4;
+		_numAbilitiesShowing = kPossibleAbilities;
 		_animationEnabled = false;
 	}
 

@@ -117,7 +117,7 @@ public class DebugUIManager : MonoBehaviour {
 		// Only this mode passes the debug gems; the computer modes build units without them.
 		TickShared.Player p1 = MainGameSceneInfo.CreatePlayer(1, Preferences.Username, Utility.CreateStartingUnits(new List<string>(Preferences.DebugPlayer1Units), _p1UnitGems.GetGemsForUnits()), false);
 		TickShared.Player p2 = MainGameSceneInfo.CreatePlayer(2, "Dummy", Utility.CreateStartingUnits(new List<string>(Preferences.DebugPlayer2Units), _p2UnitGems.GetGemsForUnits()), false);
-		MainGameSceneInfo sceneInfo = new MainGameSceneInfo(p1, p2, _mapList.selection, MainGameSceneInfo.Type.Battle, 8, false);
+		MainGameSceneInfo sceneInfo = new MainGameSceneInfo(p1, p2, _mapList.selection, MainGameSceneInfo.Type.Battle, TickLogic.DeathmatchGame.kDefaultKillsToWin, false);
 		sceneInfo.IsDebugMode = true;
 		if (_instantStart)
 		{
@@ -131,7 +131,7 @@ public class DebugUIManager : MonoBehaviour {
 		Preferences.DebugGameType = MainGameSceneInfo.Type.AiVersusAi;
 		TickShared.Player p1 = MainGameSceneInfo.CreatePlayer(1, "Ai 1", Utility.CreateStartingUnits(new List<string>(Preferences.DebugPlayer1Units)), true);
 		TickShared.Player p2 = MainGameSceneInfo.CreatePlayer(2, "Ai 2", Utility.CreateStartingUnits(new List<string>(Preferences.DebugPlayer2Units)), true);
-		MainGameSceneInfo sceneInfo = new MainGameSceneInfo(p1, p2, _mapList.selection, MainGameSceneInfo.Type.AiVersusAi, 8, false);
+		MainGameSceneInfo sceneInfo = new MainGameSceneInfo(p1, p2, _mapList.selection, MainGameSceneInfo.Type.AiVersusAi, TickLogic.DeathmatchGame.kDefaultKillsToWin, false);
 		sceneInfo.IsDebugMode = true;
 		// A fixed seed keeps computer-versus-computer matches repeatable.
 		sceneInfo.SinglePlayerRandomSeed = 0;
@@ -151,7 +151,7 @@ public class DebugUIManager : MonoBehaviour {
 		Preferences.DebugGameType = MainGameSceneInfo.Type.AiBattle;
 		TickShared.Player p1 = MainGameSceneInfo.CreatePlayer(1, Preferences.Username, Utility.CreateStartingUnits(new List<string>(Preferences.DebugPlayer1Units)), false);
 		TickShared.Player p2 = MainGameSceneInfo.CreatePlayer(2, "Computer", Utility.CreateStartingUnits(new List<string>(Preferences.DebugPlayer2Units)), true);
-		MainGameSceneInfo sceneInfo = new MainGameSceneInfo(p1, p2, _mapList.selection, MainGameSceneInfo.Type.AiBattle, 8, false);
+		MainGameSceneInfo sceneInfo = new MainGameSceneInfo(p1, p2, _mapList.selection, MainGameSceneInfo.Type.AiBattle, TickLogic.DeathmatchGame.kDefaultKillsToWin, false);
 		sceneInfo.IsDebugMode = true;
 		if (_instantStart)
 		{

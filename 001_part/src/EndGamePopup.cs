@@ -216,7 +216,7 @@ public class EndGamePopup : MonoBehaviour
 		hash.Add("name", "EndGameFadeIn");
 		hash.Add("from", 0f);
 		hash.Add("to", 1f);
-		hash.Add("time", 0.5f);
+		hash.Add("time", kFadeDuration);
 		hash.Add("easetype", iTween.EaseType.linear);
 		hash.Add("onupdate", "HandleFadeUpdate");
 		// The fade ignores the time scale so it still runs if the game is paused or slowed at
@@ -238,7 +238,7 @@ public class EndGamePopup : MonoBehaviour
 		args.Add("name", "EndGameFadeOut");
 		args.Add("from", 1f);
 		args.Add("to", 0f);
-		args.Add("time", 0.5f);
+		args.Add("time", kFadeDuration);
 		args.Add("easetype", iTween.EaseType.linear);
 		args.Add("onupdate", "HandleFadeUpdate");
 		args.Add("ignoretimescale", true);

@@ -81,7 +81,7 @@ public class GameCountdown : MonoBehaviour
 		_label.alpha = 0f;
 		Hashtable fadeInHash = new Hashtable();
 		fadeInHash.Add("alpha", 1f);
-		fadeInHash.Add("time", 0.25f);
+		fadeInHash.Add("time", kTweenDuration);
 		fadeInHash.Add("easetype", iTween.EaseType.linear);
 		iTween.FadeTo(_label.gameObject, fadeInHash);
 		_label.transform.localScale = new Vector3(_textSize, _textSize, 1f);
@@ -89,25 +89,25 @@ public class GameCountdown : MonoBehaviour
 		// The target scale is captured before doubling, so the label shrinks from twice its size
 		// down to normal.
 		scaleInHash.Add("scale", _label.transform.localScale);
-		scaleInHash.Add("time", 0.25f);
+		scaleInHash.Add("time", kTweenDuration);
 		scaleInHash.Add("easetype", iTween.EaseType.linear);
 		_label.transform.localScale *= kStartScale;
 		iTween.ScaleTo(_label.gameObject, scaleInHash);
 		// The fade-out starts early so it finishes exactly when the duration ends; durations under
 		// 0.25 seconds give no hold time.
-		yield return new WaitForSeconds(duration - 0.25f);
+		yield return new WaitForSeconds(duration - kTweenDuration);
 		Hashtable fadeOutHash = new Hashtable();
 		fadeOutHash.Add("alpha", 0f);
-		fadeOutHash.Add("time", 0.25f);
+		fadeOutHash.Add("time", kTweenDuration);
 		fadeOutHash.Add("easetype", iTween.EaseType.linear);
 		iTween.FadeTo(_label.gameObject, fadeOutHash);
 		Hashtable scaleOutHash = new Hashtable();
 		// Shrinks to half the current scale while fading out.
 		scaleOutHash.Add("scale", _label.transform.localScale * kEndScale);
-		scaleOutHash.Add("time", 0.25f);
+		scaleOutHash.Add("time", kTweenDuration);
 		scaleOutHash.Add("easetype", iTween.EaseType.linear);
 		iTween.ScaleTo(_label.gameObject, scaleOutHash);
-		yield return new WaitForSeconds(0.25f);
+		yield return new WaitForSeconds(kTweenDuration);
 		_label.enabled = false;
 	}
 }

@@ -103,7 +103,7 @@ public class MainGameSceneInfo
             {
                 return Preferences.DebugSecondsPerTick;
             }
-            return 9f;
+            return TimeManager.kDefaultSecondsPerTick;
         }
     }
 

@@ -1072,9 +1072,9 @@ public sealed class MatchManager : MonoBehaviour
                     }
 
                     _matchId = gameStart.MatchId;
-                    // The fifth argument, 8, is passed through as the value that the campaign path
+                    // The fifth argument is passed through as the value that the campaign path
                     // fills from missionData.KillsRequired.
-                    _matchInfo = new MainGameSceneInfo(self, opp, gameStart.MapName, MainGameSceneInfo.Type.Battle, 8, false);
+                    _matchInfo = new MainGameSceneInfo(self, opp, gameStart.MapName, MainGameSceneInfo.Type.Battle, TickLogic.DeathmatchGame.kDefaultKillsToWin, false);
                     _deferredMatchRecorded = null;
 
                     _maxReconnectSeconds = gameLoad.ReconnectConfig.MaxReconnectSeconds;

@@ -291,7 +291,7 @@ public class MockWebsocketBehaviour : WebSocketBehaviour
 
 		var user = MainGameSceneInfo.CreatePlayer((uint)kSelfPlayerId, Preferences.Username, Utility.CreateStartingUnitsFromInventoryUnits(CreateMockUnits()), false);
 		var adversary = MainGameSceneInfo.CreatePlayer((uint)kOpponentPlayerId, "Mocker Ai", Utility.CreateStartingUnitsFromInventoryUnits(CreateMockUnits()), true);
-		var sceneInfo = new MainGameSceneInfo(user, adversary, "DM003", MainGameSceneInfo.Type.Battle, 8, false);
+		var sceneInfo = new MainGameSceneInfo(user, adversary, "DM003", MainGameSceneInfo.Type.Battle, DeathmatchGame.kDefaultKillsToWin, false);
 		// Stat and map data may already be loaded from an earlier mock match; only the duplicate
 		// exceptions listed below are tolerated, and anything else is rethrown.
 		try
@@ -346,7 +346,7 @@ public class MockWebsocketBehaviour : WebSocketBehaviour
 
 		// Create the game
 		const int desiredGameFramesPerSecond = 30;
-		_simulatedGame = Game.CreateGame(start, desiredGameFramesPerSecond, _updateQueue, 9f, 11);
+		_simulatedGame = Game.CreateGame(start, desiredGameFramesPerSecond, _updateQueue, Game.kDefaultSecondsPerTick, Game.kDefaultCountdownSeconds);
 		_simulatedGameStartTime = Time.time;
 
 		if (OpponentDisconnectOnNextMatchFound)

@@ -107,7 +107,7 @@ public class Overlay : MonoBehaviour
 		UI.SetAlphaRecursively(base.gameObject, 0f);
 		Hashtable args = new Hashtable();
 		args.Add("alpha", 1f);
-		args.Add("time", fade ? 0.25f : 0f);
+		args.Add("time", fade ? kFadeDuration : 0f);
 		iTween.FadeTo(base.gameObject, args);
 	}
 
@@ -119,7 +119,7 @@ public class Overlay : MonoBehaviour
 		_pageStack.Peek().FadeOut();
 		Hashtable args = new Hashtable();
 		args.Add("alpha", 0f);
-		args.Add("time", 0.25f);
+		args.Add("time", kFadeDuration);
 		iTween.FadeTo(base.gameObject, args);
 	}
 
@@ -152,9 +152,9 @@ public class Overlay : MonoBehaviour
 	{
 		// The step is sized so that a full fade from 0 to 1 takes one fade duration, e.g. at 60
 		// fps each frame moves alpha by about 0.067.
-		float num = Time.deltaTime / 0.25f;
-		_backButtonSprite.alpha += ((!ShouldShowBackButton()) ? (0f - num) : num);
-		_closeButtonSprite.alpha += ((!ShouldShowCloseButton()) ? (0f - num) : num);
+		float alphaStep = Time.deltaTime / kFadeDuration;
+		_backButtonSprite.alpha += ((!ShouldShowBackButton()) ? (0f - alphaStep) : alphaStep);
+		_closeButtonSprite.alpha += ((!ShouldShowCloseButton()) ? (0f - alphaStep) : alphaStep);
 		_backButtonSprite.alpha = Mathf.Clamp01(_backButtonSprite.alpha);
 		_closeButtonSprite.alpha = Mathf.Clamp01(_closeButtonSprite.alpha);
 		// Buttons are deactivated once fully transparent so that invisible buttons take no clicks.
@@ -227,7 +227,7 @@ public class Overlay : MonoBehaviour
 		{
 			IsActive = false;
 			FadeOut();
-			yield return new WaitForSeconds(0.25f);
+			yield return new WaitForSeconds(kFadeDuration);
 			Object.Destroy(base.gameObject);
 		}
 		else
@@ -245,7 +245,7 @@ public class Overlay : MonoBehaviour
 			FadeOutTitle();
 			// The old page stays active during the fade so the tween can run, and it is hidden
 			// only afterwards.
-			yield return new WaitForSeconds(0.25f);
+			yield return new WaitForSeconds(kFadeDuration);
 			_pageStack.Peek().gameObject.SetActive(false);
 		}
 		_pageStack.Push(page);
@@ -267,7 +267,7 @@ public class Overlay : MonoBehaviour
 	{
 		Hashtable args = new Hashtable();
 		args.Add("alpha", 1f);
-		args.Add("time", 0.25f);
+		args.Add("time", kFadeDuration);
 		iTween.FadeTo(_titleLabel.gameObject, args);
 	}
 
@@ -275,7 +275,7 @@ public class Overlay : MonoBehaviour
 	{
 		Hashtable args = new Hashtable();
 		args.Add("alpha", 0f);
-		args.Add("time", 0.25f);
+		args.Add("time", kFadeDuration);
 		iTween.FadeTo(_titleLabel.gameObject, args);
 	}
 
@@ -302,7 +302,7 @@ public class Overlay : MonoBehaviour
 		poppedPage.IsActive = false;
 		poppedPage.FadeOut();
 		FadeOutTitle();
-		yield return new WaitForSeconds(0.25f);
+		yield return new WaitForSeconds(kFadeDuration);
 		Object.Destroy(poppedPage.gameObject);
 		_pageStack.Peek().gameObject.SetActive(true);
 		_pageStack.Peek().IsActive = true;

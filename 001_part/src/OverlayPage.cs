@@ -43,7 +43,7 @@ public class OverlayPage : MonoBehaviour
 		UI.SetAlphaRecursively(base.gameObject, 0f);
 		Hashtable args = new Hashtable();
 		args.Add("alpha", 1f);
-		args.Add("time", 0.25f);
+		args.Add("time", kFadeDuration);
 		iTween.FadeTo(base.gameObject, args);
 	}
 
@@ -51,7 +51,7 @@ public class OverlayPage : MonoBehaviour
 	{
 		Hashtable args = new Hashtable();
 		args.Add("alpha", 0f);
-		args.Add("time", 0.25f);
+		args.Add("time", kFadeDuration);
 		iTween.FadeTo(base.gameObject, args);
 	}
 }

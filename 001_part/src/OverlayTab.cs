@@ -44,7 +44,7 @@ public abstract class OverlayTab : MonoBehaviour
 		UI.SetAlphaRecursively(base.gameObject, 0f);
 		Hashtable args = new Hashtable();
 		args.Add("alpha", 1f);
-		args.Add("time", 0.5f);
+		args.Add("time", kFadeDuration);
 		iTween.FadeTo(base.gameObject, args);
 	}
 
@@ -52,11 +52,11 @@ public abstract class OverlayTab : MonoBehaviour
 	{
 		Hashtable fadeHash = new Hashtable();
 		fadeHash.Add("alpha", 0f);
-		fadeHash.Add("time", 0.5f);
+		fadeHash.Add("time", kFadeDuration);
 		fadeHash.Add("oncompletetarget", base.gameObject);
 		fadeHash.Add("oncomplete", "HandleFadedOut");
 		iTween.FadeTo(base.gameObject, fadeHash);
-		yield return new WaitForSeconds(0.5f);
+		yield return new WaitForSeconds(kFadeDuration);
 		// Deactivation follows the fade so that the hidden tab stops taking input.
 		base.gameObject.SetActive(false);
 	}

@@ -592,7 +592,7 @@ public class Preferences
 	public static float DebugSecondsPerTick
 	{
 		// Defaults to 9 seconds per tick when never set.
-		get { return PlayerPrefs.GetFloat("debug_tick_seconds", 9.0f); }
+		get { return PlayerPrefs.GetFloat("debug_tick_seconds", TimeManager.kDefaultSecondsPerTick); }
 		set { PlayerPrefs.SetFloat("debug_tick_seconds", value); }
 	}
 

@@ -57,7 +57,7 @@ public class TutorialBattle1Manager : TutorialManager
         Player localPlayer = MainGameSceneInfo.CreatePlayer(kPlayerId, Preferences.Username, Utility.CreateStartingUnits(kPlayerUnits), false);
         Player opponent = MainGameSceneInfo.CreatePlayer(kEnemyId, "tutorial1_opponent", Utility.CreateStartingUnits(kEnemyUnits), false);
 
-		return new MainGameSceneInfo(localPlayer, opponent, "Tutorial1", MainGameSceneInfo.Type.TutorialBattle, 2, isRematch);
+		return new MainGameSceneInfo(localPlayer, opponent, "Tutorial1", MainGameSceneInfo.Type.TutorialBattle, kKillsToWin, isRematch);
 	}
 
 #endregion

@@ -104,7 +104,7 @@ namespace TickLogic
             Tile respawnTile = Map.AvailableRespawnTile(player.PlayerSpawnIndex);
 
             {
-                Effect respawningEffect = Effect.CreateInstance(this, null, null, "respawningtileeffect");
+                Effect respawningEffect = Effect.CreateInstance(this, null, null, SharedMap.kRespawnEffectName);
                 respawningEffect.Apply(respawnTile);
 
                 yield return new WaitForSeconds(respawningDuration);
@@ -114,7 +114,7 @@ namespace TickLogic
             // is already alive.
             _ongoingRespawn.Remove(update);
 
-            respawnTile.ClearEffectsWithId("respawningtileeffect");
+            respawnTile.ClearEffectsWithId(SharedMap.kRespawnEffectName);
 
             Unit newUnit = SpawnUnit(player, unitName, respawnTile.Position, player.GetUnitAttributes(unitIndex), unitIndex);
 
@@ -129,7 +129,7 @@ namespace TickLogic
 
         protected virtual void ApplyRespawnProtectionEffect(Unit unit)
         {
-            Effect respawnProtection = Effect.CreateInstance(this, null, null, "respawnprotectioneffect");
+            Effect respawnProtection = Effect.CreateInstance(this, null, null, SharedMap.kRespawnProtectionEffectName);
             respawnProtection.Apply(unit.Tile);
         }
 

@@ -346,8 +346,7 @@ namespace TickShared
             // default result
             TargetResult result = TargetResult.CannotTarget;
 
-            // Matches the exact name held by SharedMap.kRespawnEffectName.
-            if (targetTileEffects.Contains("respawningtileeffect"))
+            if (targetTileEffects.Contains(SharedMap.kRespawnEffectName))
             {
                 return TargetResult.CannotTargetRespawn;
             }
