@@ -51,8 +51,8 @@ public static class AbTestManager {
             _toggles = new Dictionary<string, string>();
         }
         // Dictionary.Add throws if two implemented tests share a name.
-        foreach (ImplementedTest test2 in test.ImplementedTests) {
-            _toggles.Add(test2.ImplementedTestName, test2.ImplementedTestConfiguration);
+        foreach (ImplementedTest implementedTest in test.ImplementedTests) {
+            _toggles.Add(implementedTest.ImplementedTestName, implementedTest.ImplementedTestConfiguration);
         }
 
 	}

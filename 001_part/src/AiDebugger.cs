@@ -97,7 +97,7 @@ public class AiDebugger : MonoBehaviour
         }
 
         // Only units run by an AI commander on this device have data.
-        var aiUnit = player.AiCommander.AiUnits.Find(aiUnit1 => aiUnit1.Unit.UnitId == attributes.UnitId);
+        var aiUnit = player.AiCommander.AiUnits.Find(candidate => candidate.Unit.UnitId == attributes.UnitId);
 
         if (aiUnit == null)
         {

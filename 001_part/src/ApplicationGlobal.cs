@@ -118,9 +118,9 @@ public class ApplicationGlobal : MonoBehaviour
                 // returns to the lobby.
                 if(ArmyManagementPageControl.Instance.CurrentPage == ArmyManagementPageControl.Page.Lobby)
                 {
-                    GenericPrompt.PromptCallbackDelegate obj = GenericPrompt.CloseAppCallback;
+                    GenericPrompt.PromptCallbackDelegate closeAppCallback = GenericPrompt.CloseAppCallback;
                     GenericPrompt errorPrompt = GenericPrompt.Create("QUIT", "Are you sure?", "Yes", 
-                                                                     obj);
+                                                                     closeAppCallback);
                     OverlayManager.PushOverlay(BlankOverlay.Create(), errorPrompt, -5.0f, true);
                 }
                 else // go back to lobby

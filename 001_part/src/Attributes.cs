@@ -244,9 +244,9 @@ public class Attributes : MonoBehaviour, IUnitAdapter, ILogicEffectReceiver
 
     public bool IsPlayerControlled()
     {
-        MainGameSceneInfo m = SceneManager.MainGameInfo;
-        return m != null &&
-               PlayerId == m.PlayerId;
+        MainGameSceneInfo gameInfo = SceneManager.MainGameInfo;
+        return gameInfo != null &&
+               PlayerId == gameInfo.PlayerId;
     }
     public bool IsAllied()
     {
@@ -566,13 +566,13 @@ public class Attributes : MonoBehaviour, IUnitAdapter, ILogicEffectReceiver
             }
             _movementPreviousParam = param;
 
-            Vector3 itp = Map.Instance.WorldPositionFromTile(_tilePositionF);
+            Vector3 worldPosition = Map.Instance.WorldPositionFromTile(_tilePositionF);
             float interpHeight = InterpolateJump(_tilePositionF, _tileTransitionDirection);
             // Grounded means the jump curve added no height here; the target indicator data reads
             // this flag.
-            VisualIsGrounded = itp.y == interpHeight;
-            itp.y = interpHeight;
-            _thisTransform.position = itp;
+            VisualIsGrounded = worldPosition.y == interpHeight;
+            worldPosition.y = interpHeight;
+            _thisTransform.position = worldPosition;
 
             if(_movementIsOwner && !_tileTransitionDirection.Equals(Vector2i.Zero)) 
             { 
@@ -626,12 +626,12 @@ public class Attributes : MonoBehaviour, IUnitAdapter, ILogicEffectReceiver
 
         if(closest != null)
         {
-            Vector2 ting = closest.ClosestTileBorder(tilePosition);
-            Vector2 tang = ting - tilePosition;
+            Vector2 borderPoint = closest.ClosestTileBorder(tilePosition);
+            Vector2 toBorder = borderPoint - tilePosition;
             
             // param is 1 at the border of the closest neighbour and 0 half a tile away. Only
-            // tang.x or tang.y is used, so this assumes the neighbour lies along one axis.
-            float param = (0.5f - Mathf.Abs(tang.x != 0 ? tang.x : tang.y)) / 0.5f;
+            // toBorder.x or toBorder.y is used, so this assumes the neighbour lies along one axis.
+            float param = (0.5f - Mathf.Abs(toBorder.x != 0 ? toBorder.x : toBorder.y)) / 0.5f;
             // Height only bends within the half tile nearest the neighbour, where param is 0.5 to
             // 1. Positions closer to the own centre keep the flat tile height.
             FloatRange range = FloatRange.FromStartLength(0.5f, 0.5f);

@@ -73,12 +73,12 @@ public class BarHudPanel : MonoBehaviour {
 		HideAbilities(numAbilities);
 
 		// Only show the partial energy bar in a full game
-		bool kShowPartial = (numAbilities == kPossibleAbilities);
-		Instance._partialEnergySprite.enabled = kShowPartial;
-		Instance._energyLine.enabled = kShowPartial;
-		Instance._maxSpriteAnimation.enabled = kShowPartial;
-		foreach (UISprite go in Instance._energyPulses) {
-			go.enabled = kShowPartial;
+		bool showPartial = (numAbilities == kPossibleAbilities);
+		Instance._partialEnergySprite.enabled = showPartial;
+		Instance._energyLine.enabled = showPartial;
+		Instance._maxSpriteAnimation.enabled = showPartial;
+		foreach (UISprite pulse in Instance._energyPulses) {
+			pulse.enabled = showPartial;
 		}
 
 		Instance._backgroundSprite.spriteName = "barhud_" + numAbilities;

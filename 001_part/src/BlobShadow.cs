@@ -71,7 +71,7 @@ public class BlobShadow : MonoBehaviour
 		{
 			m_child = new GameObject("ShadowProjector", new System.Type[]{ typeof(Projector) } );
 	
-			float sy;
+			float colliderHeight;
 	
 			Projector proj = (Projector)m_child.GetComponent( typeof(Projector) );
 			proj.isOrthoGraphic= true;
@@ -88,17 +88,17 @@ public class BlobShadow : MonoBehaviour
 			m_child.transform.Rotate(90,0,0);
 			m_child.transform.Translate(0,0,-3);	
 				
-			BoxCollider p = this.gameObject.GetComponentInChildren<BoxCollider>();
-			if(p==null)
+			BoxCollider childCollider = this.gameObject.GetComponentInChildren<BoxCollider>();
+			if(childCollider==null)
 			{
-				sy = 1.0f;
+				colliderHeight = 1.0f;
 			}
 			else
 			{	
-				sy = p.bounds.size.y;
+				colliderHeight = childCollider.bounds.size.y;
 			}
 			// Sized to a third of the child box collider's height, or 1/3 with none.
-			proj.orthographicSize= sy / 3;
+			proj.orthographicSize= colliderHeight / 3;
 		}
 	}
 }

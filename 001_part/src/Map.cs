@@ -289,12 +289,12 @@ public class Map : MonoBehaviour, IMapAdapter
         // AllTiles.
         for (int i = 0; i < elevation; i++ )
         {
-            Tile tile2 = Instantiate(fillTile) as Tile;
-            tile2.X = x;
-            tile2.Y = y;
-            tile2.Elevation = i;
-            tile2.transform.parent = transform;
-            tile2.PlaceTileInWorld();
+            Tile fillTileInstance = Instantiate(fillTile) as Tile;
+            fillTileInstance.X = x;
+            fillTileInstance.Y = y;
+            fillTileInstance.Elevation = i;
+            fillTileInstance.transform.parent = transform;
+            fillTileInstance.PlaceTileInWorld();
         }
 
         return tile;

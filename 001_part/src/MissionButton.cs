@@ -55,14 +55,14 @@ public class MissionButton : MonoBehaviour {
 
   public void UpdateDisplay(MissionData data) {
     string unlockFormat = string.Empty;
-    string s = string.Empty;
+    string pluralSuffix = string.Empty;
     string unlockString = string.Empty;
     
     // A completed mission is never shown locked, even if prerequisites are unmet.
     if (!data.Completed && data.UnmetPrereqs.Length > 0) {
       unlockFormat = kUnlockTextFormat;
-      // Picks the plural suffix: one unmet prerequisite gives "", two or more give "s".
-      s = (data.UnmetPrereqs.Length == 1) ? string.Empty : "s";
+      // Picks the plural suffix: one unmet prerequisite gives "", two or more give "pluralSuffix".
+      pluralSuffix = (data.UnmetPrereqs.Length == 1) ? string.Empty : "pluralSuffix";
       unlockString = string.Join(", ", data.UnmetPrereqs);
     }
     // Locked exactly when the unlock format was set above.
@@ -81,7 +81,7 @@ public class MissionButton : MonoBehaviour {
     if (_missionNameLabel != null) {
       _missionNameLabel.SetFormat("{0}", Utility.GetValue<string>(data.MissionDetails, "stage_name", null));
     }
-    _lockedLabel.SetFormat(unlockFormat, s, unlockString);
+    _lockedLabel.SetFormat(unlockFormat, pluralSuffix, unlockString);
   }
 
   public void UpdateTint(bool selected) {

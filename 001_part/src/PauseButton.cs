@@ -9,14 +9,14 @@ public class PauseButton : MonoBehaviour
 	void OnClick () {
 		TimeManager.Paused = !TimeManager.Paused;
 
-		UILabel l = GetComponentInChildren<UILabel>();
+		UILabel label = GetComponentInChildren<UILabel>();
 
 		if(TimeManager.Paused)
 		{
-			l.text = "RESUME";
+			label.text = "RESUME";
 		}else
 		{
-			l.text = "PAUSE";
+			label.text = "PAUSE";
 		}
 	}
 }

@@ -26,23 +26,23 @@ public class SettingsLanguagePage : OverlayPage
 	{
 		// Set checkboxes
 		_selectedLanguage = Preferences.SelectedLanguage;
-		foreach (LanguageCheckBox V in _languageCheckboxes)
+		foreach (LanguageCheckBox checkBox in _languageCheckboxes)
 		{
-			if (V.Language == _selectedLanguage)
+			if (checkBox.Language == _selectedLanguage)
 			{
-				V.startsChecked = true;
+				checkBox.startsChecked = true;
 			}
 		}
 	}
 
 	protected virtual void Start()
 	{			
-		foreach (LanguageCheckBox V in _languageCheckboxes)
+		foreach (LanguageCheckBox checkBox in _languageCheckboxes)
 		{
-			V.onStateChange += HandleOnStateChanged;
+			checkBox.onStateChange += HandleOnStateChanged;
 			if (UI.IsForMobile) 
 			{
-				BoxCollider bc = V.GetComponent<BoxCollider>();
+				BoxCollider bc = checkBox.GetComponent<BoxCollider>();
 				// On mobile each checkbox's hit box spans the full UI width.
 				bc.size = bc.size.ModifyX(Coords.LocalUiWidth);  // set checkbox clickbox from whole center area of screen
 			}
@@ -53,9 +53,9 @@ public class SettingsLanguagePage : OverlayPage
 
 	protected virtual void OnDestroy()
 	{
-		foreach (LanguageCheckBox V in _languageCheckboxes)
+		foreach (LanguageCheckBox checkBox in _languageCheckboxes)
 		{
-			V.onStateChange -= HandleOnStateChanged;
+			checkBox.onStateChange -= HandleOnStateChanged;
 		}
 		
 		UIEventListener.Get(_languageConfirmButton).onClick -= HandleButtonClicked;
@@ -78,11 +78,11 @@ public class SettingsLanguagePage : OverlayPage
 		// checked the last one in the array wins.
 		if (selected)
 		{
-			foreach (LanguageCheckBox V in _languageCheckboxes)
+			foreach (LanguageCheckBox checkBox in _languageCheckboxes)
 			{
-				if (V.isChecked)
+				if (checkBox.isChecked)
 				{
-					_selectedLanguage = V.Language;
+					_selectedLanguage = checkBox.Language;
 				}
 			}
 		}

@@ -213,11 +213,11 @@ public class ToughTileEffectController : MonoBehaviour
 		if(SoundClip != null)
 		{
 			// The floater lives exactly as long as the clip, so the sound can finish.
-			GameObject temp = new GameObject();
-			float Life = SoundClip.length;
-			temp.transform.position = gameObject.transform.position;
-			Destroy(temp, Life);
-			AudioManager.PlaySound(SoundClip, temp, false, true);
+			GameObject floater = new GameObject();
+			float clipLength = SoundClip.length;
+			floater.transform.position = gameObject.transform.position;
+			Destroy(floater, clipLength);
+			AudioManager.PlaySound(SoundClip, floater, false, true);
 		}
 	}
 }

@@ -203,19 +203,19 @@ public class UnitAbilitiesTab : OverlayTab {
     var showing = _showingStats ? _statsDisplay : _abilitiesDisplay;
     var hiding = _showingStats ? _abilitiesDisplay : _statsDisplay;
 
-    var args = new Hashtable();
-    args.Add("alpha", 0.0f);
-    args.Add("time", 0.5f);
+    var fadeOutArgs = new Hashtable();
+    fadeOutArgs.Add("alpha", 0.0f);
+    fadeOutArgs.Add("time", 0.5f);
     // The hidden panel is deactivated only after its fade completes, in HandleFadedOut.
-    args.Add("oncompletetarget", gameObject);
-    args.Add("oncomplete", "HandleFadedOut");
-    iTween.FadeTo(hiding, args);
+    fadeOutArgs.Add("oncompletetarget", gameObject);
+    fadeOutArgs.Add("oncomplete", "HandleFadedOut");
+    iTween.FadeTo(hiding, fadeOutArgs);
     
     showing.SetActive(true);
-    var args2 = new Hashtable();
-    args2.Add("alpha", 1.0f);
-    args2.Add("time", 0.5f);
-    iTween.FadeTo(showing, args2);
+    var fadeInArgs = new Hashtable();
+    fadeInArgs.Add("alpha", 1.0f);
+    fadeInArgs.Add("time", 0.5f);
+    iTween.FadeTo(showing, fadeInArgs);
   }
   
   private void HandleFadedOut() {

@@ -54,32 +54,32 @@ namespace TickLogic
 
         public static AiCommander Create(Game game, Player controlledPlayer, Team enemyTeam, AiSetting intelligence)
         {
-            var obj = new AiCommander();
-            obj.Game = game;
+            var commander = new AiCommander();
+            commander.Game = game;
 
-            obj._controlledPlayer = controlledPlayer;
-            obj._enemyTeam = enemyTeam;
+            commander._controlledPlayer = controlledPlayer;
+            commander._enemyTeam = enemyTeam;
 
-            obj._aiUnits = obj.SelfUnits.ConvertAll<AiUnit>(
-                (Unit obj2) => {
+            commander._aiUnits = commander.SelfUnits.ConvertAll<AiUnit>(
+                (Unit unit) => {
                      // Units with no specific AI stats fall back to the shared default entry.
-                     AiUnitStats stats = AiDatabase.Instance.AiStatsForUnit(obj2.Name);
+                     AiUnitStats stats = AiDatabase.Instance.AiStatsForUnit(unit.Name);
                     if(stats == null) {
                         stats = AiDatabase.Instance.AiStatsForUnit(kDefaultUnitStatsName);
                     }
-                    return AiUnit.Create(obj2.UnitIndex, obj, stats);
+                    return AiUnit.Create(unit.UnitIndex, commander, stats);
                 });
-            obj._intelligence = intelligence;
+            commander._intelligence = intelligence;
 
             // Integer division, so a 9x9 map has its centre at (4,4).
-            obj._mapCenter = new Vector2i(game.Map.Size.X / 2, game.Map.Size.Y / 2);
+            commander._mapCenter = new Vector2i(game.Map.Size.X / 2, game.Map.Size.Y / 2);
 
-            obj._aiActionSlots = obj._aiUnits.ConvertAll(aiUnit => new AiActionSlot(aiUnit));
-            obj._justRespawnedUnits = new List<Unit>();
+            commander._aiActionSlots = commander._aiUnits.ConvertAll(aiUnit => new AiActionSlot(aiUnit));
+            commander._justRespawnedUnits = new List<Unit>();
 
-            game.UnitRespawned += obj.HandleUnitRespawned;
+            game.UnitRespawned += commander.HandleUnitRespawned;
 
-            return obj;
+            return commander;
         }
 
         public void UnitHasActed(Unit actedUnit)

@@ -175,11 +175,11 @@ namespace TickLogic
             }
 
             // Unlike unit stats, a config that fails to parse also throws, reporting "null".
-            AiConfig c = obj as AiConfig;
-            if (null != c)
+            AiConfig config = obj as AiConfig;
+            if (null != config)
             {
                 // Replaces the previous config wholesale; no fields are merged.
-                _config = c;
+                _config = config;
             }
             else
             {

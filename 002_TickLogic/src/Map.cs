@@ -114,11 +114,11 @@ namespace TickLogic
 					//Parses a single line consisting of Tiles and Seperators into string array
 					string[] tiles = tileLine.Split(' ');
 
-					Tile g = CreateTile(i, mapY - j - 1, tiles[i]);
-					if (g != null)
+					Tile tile = CreateTile(i, mapY - j - 1, tiles[i]);
+					if (tile != null)
 					{
-						_tiles[i, mapY - j - 1] = g;
-						_allTiles.Add(g);
+						_tiles[i, mapY - j - 1] = tile;
+						_allTiles.Add(tile);
 					}
 				}
 			}
@@ -274,15 +274,15 @@ namespace TickLogic
 				var spawns = RespawnLocations[respawnPlayerIndex];
 				for (int i = 0; i < spawns.Count; ++i)
 				{
-					Tile p = TileAt(spawns[i].First);
-					if (!p.HasEffectOfType(typeof(RespawningTileEffect)))
+					Tile spawnTile = TileAt(spawns[i].First);
+					if (!spawnTile.HasEffectOfType(typeof(RespawningTileEffect)))
 					{
-						if (p.OccupyingUnit == null || p.OccupyingUnit.IsDead) // prioritize tile with no unit
+						if (spawnTile.OccupyingUnit == null || spawnTile.OccupyingUnit.IsDead) // prioritize tile with no unit
 						{
 							selectedTile = spawns[i].First;
 							break; // prioritize the first tile found
 						}
-						else if (petTile == Vector2i.NegativeOne && p.OccupyingUnit != null && p.OccupyingUnit.IsPet) // fallback to the pet tile
+						else if (petTile == Vector2i.NegativeOne && spawnTile.OccupyingUnit != null && spawnTile.OccupyingUnit.IsPet) // fallback to the pet tile
 							petTile = spawns[i].First;
 					}
 				}

@@ -251,11 +251,11 @@ public class PlayerPresenceManager : ISnapshotProvider
 		}
 		else
 		{
-			var gameState2 = new GameStateChange();
-			gameState2.TargetState = gameState;
-			gameState2.StateChangeReason = reason;
-			gameState2.Teams = _game.GetTeamResponses();
-			_game.ChangeState(gameState2);
+			var stateChange = new GameStateChange();
+			stateChange.TargetState = gameState;
+			stateChange.StateChangeReason = reason;
+			stateChange.Teams = _game.GetTeamResponses();
+			_game.ChangeState(stateChange);
 		}
 	}
 }
