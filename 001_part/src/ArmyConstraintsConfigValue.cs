@@ -34,8 +34,7 @@ public class ArmyConstraintsConfigValue : ConfigValue
                 return null;
 
             byte[] bytes = System.Convert.FromBase64String(_value);
-            TickApi.ArmyConstraints armyConstraints= TickApi.ArmyConstraints.Deserialize(bytes);
-            return armyConstraints;
+            return TickApi.ArmyConstraints.Deserialize(bytes);
         }
         set
         {

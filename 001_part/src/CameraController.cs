@@ -91,9 +91,7 @@ public class CameraController : MonoBehaviour {
         if (!kGroundPlane.Raycast(cameraRay, out distance)) {
             return Vector3.zero;
         }
-        Vector3 centerPos = cameraRay.GetPoint(distance);
-
-        return centerPos;
+        return cameraRay.GetPoint(distance);
     }
 
     public void FocusOn(Vector3 worldCoord, float viewCone = kFocusViewCone) {

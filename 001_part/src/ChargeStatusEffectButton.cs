@@ -60,14 +60,12 @@ public class ChargeStatusEffectButton : StatusEffectHudButton {
 		bool fullyCharged = Effect.Charges == Effect.MaxCharges;
 		if (_chargedPanel.gameObject.activeSelf != fullyCharged) {
 			if (fullyCharged) {
-				Vector3 startPos = _chargedGlint.transform.localPosition;
 				Vector4 clipRange = _chargedPanel.clipRange;
 				// Glint travels diagonally from 70% of the clip range at one corner to the
 				// mirrored point.
 				Vector2 offset = new Vector2(-0.7f * clipRange.z, 0.7f * clipRange.w);
-				startPos = offset;
-				Vector3 endPos = new Vector3(startPos.x, startPos.y, startPos.z);
-				endPos = -1.0f * offset;
+				Vector3 startPos = offset;
+				Vector3 endPos = -1.0f * offset;
 				_chargedGlint.transform.localPosition = startPos;
 				Hashtable tweenConfig = iTween.Hash("position", endPos, "islocal", true, "time", kGlintSeconds);
 				iTween.MoveTo(_chargedGlint.gameObject, tweenConfig);

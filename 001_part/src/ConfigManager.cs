@@ -39,9 +39,7 @@ public sealed class ConfigManager : MonoBehaviour
     {
         var val = _instance._configValues;
         // Returns null for keys that were never loaded or requested.
-        var result = val.ContainsKey(key) ? val[key] : null;
-
-        return result;
+        return val.ContainsKey(key) ? val[key] : null;
     }
     
     public static void SetConfig(ConfigKey key, object obj, string version = null)
@@ -607,8 +605,7 @@ public sealed class ConfigManager : MonoBehaviour
         var configValue = ReadConfigFromFile(key);
         if (configValue != null)
         {
-            var armyConstraintsConfigValue = new ArmyConstraintsConfigValue(configValue);
-            return armyConstraintsConfigValue;
+            return new ArmyConstraintsConfigValue(configValue);
         }
         return null;
     }

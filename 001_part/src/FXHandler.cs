@@ -336,6 +336,6 @@ public class FxHandler : MonoBehaviour {
             return 0;
         }
         // Frames are counted from 1 at 30 fps: frame 31 gives 30 / 30 = 1 second.
-        return (float)(frame - 1) / 30.0f;
+        return (frame - 1) / 30.0f;
     }
 }

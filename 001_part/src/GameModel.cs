@@ -120,8 +120,7 @@ public class GameModel : MonoBehaviour {
             // passed. For example, 2 seconds into a 5 second minimum with the map fully loaded
             // gives min(1.0, 0.4) = 0.4. The time term is not clamped, so once it passes 1 the map
             // progress alone decides the value.
-            float total = Mathf.Min(Mathf.Clamp(mapLoadProgress, 0.01f, 1.0f), minLoadTimeProgress);
-            return total;
+            return Mathf.Min(Mathf.Clamp(mapLoadProgress, 0.01f, 1.0f), minLoadTimeProgress);
         }
     }
 

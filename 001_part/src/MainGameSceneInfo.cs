@@ -159,7 +159,6 @@ public class MainGameSceneInfo
         team1.Players = new List<Player> { _player };
         team2.Players = new List<Player> { _opponent };
 
-        List<Team> teams = new List<Team>() { team1, team2 };
-        return teams;
+        return new List<Team>() { team1, team2 };
     }
 }

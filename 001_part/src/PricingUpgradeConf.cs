@@ -462,8 +462,7 @@ public static class PricingUpgradeConf {
     static Dictionary<string, object> DictionaryForConfigKey(ConfigKey key) {
         var config = ConfigManager.GetConfig(key);
         var reader = new JsonReader(config.Value as string);
-        var config_dict = reader.Deserialize() as Dictionary<string, object>;
-        return config_dict;
+        return reader.Deserialize() as Dictionary<string, object>;
     }
 
     static Dictionary<string, object> GetConf(string confName) {

@@ -98,7 +98,7 @@ public class RelicsTutorialManager : LobbyTutorialManager {
       // Waits a frame after the equip tab becomes active before its grid pages and slots are read.
       yield return null;
       GameSocket.FrameReceived += HandleFrameReceived;
-      var gemIcon = EquipTab.GridPages[0].Slots[0, 0].GemIcon as EquipTabGemIcon;
+      var gemIcon = EquipTab.GridPages[0].Slots[0, 0].GemIcon;
       var gemRect = Coords.UiRectForWidget(gemIcon.GemImage.Sprite);
       var slot = EquipTabGemTileGrid.FirstEmptySlot();
       var slotRect = Coords.UiRectForWidget(slot.Sprite);

@@ -65,7 +65,7 @@ public class SectionedBar : MonoBehaviour
     /// </summary>
     private int AmountToSections(float amount)
     {
-        return (int)Mathf.FloorToInt(amount / _sectionAmount);
+        return Mathf.FloorToInt(amount / _sectionAmount);
     }
 
     public void SetNumSections(int sections)

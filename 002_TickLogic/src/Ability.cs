@@ -200,7 +200,7 @@ namespace TickLogic
 		
 		public Targetability.TargetResult CheckUnitRequirements()
 		{
-			return Stats.Targetability.CheckUnitRequirements((IUnitAdapter)_unit, Stats.EnergyCost, AbilityIndex);
+			return Stats.Targetability.CheckUnitRequirements(_unit, Stats.EnergyCost, AbilityIndex);
 		}
 		
 		public virtual Targetability.TargetResult CheckTargetRequirements(Vector2i targetLocation)

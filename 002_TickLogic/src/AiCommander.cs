@@ -110,7 +110,7 @@ namespace TickLogic
                 if(pair.First != targetTile || (pair.Second as DamageEffectStats) == null) {
                     continue;
                 }
-                damageFraction += (float)Damage.Calculate(sourceUnit, (DamageEffectStats)pair.Second, targetUnit, new AttackingUnitDamageStats(sourceUnit));
+                damageFraction += Damage.Calculate(sourceUnit, (DamageEffectStats)pair.Second, targetUnit, new AttackingUnitDamageStats(sourceUnit));
             }
             // Capped at 1 so overkill on a low-health target cannot outweigh a full kill. For
             // example, 30 damage against 20 health gives 1, not 1.5.
@@ -155,7 +155,7 @@ namespace TickLogic
                     }
                     // Each adjacent enemy adds 0.3, so a plant placed next to enemies scores above
                     // one on empty ground but still less than a direct hit.
-                    prediction.EnemyDamage += 0.3f * (float)(numEnemiesAdjacent);
+                    prediction.EnemyDamage += 0.3f * numEnemiesAdjacent;
                 }
 
 

@@ -1069,7 +1069,7 @@ namespace TickLogic
             _minimumAbilityEnergy = MaxEnergy;
             foreach (Ability a in _availableAbilities)
             {
-                _minimumAbilityEnergy = Mathf.Min(_minimumAbilityEnergy, (float)a.Stats.EnergyCost);
+                _minimumAbilityEnergy = Mathf.Min(_minimumAbilityEnergy, a.Stats.EnergyCost);
             }
         }
     }
