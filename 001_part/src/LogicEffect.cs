@@ -14,7 +14,7 @@ public class LogicEffect : IEffectAdapter {
 
     #endregion
 
-    #region LogicEffect020 - The Refactor
+    #region LogicEffect
 
     #region Members
 
