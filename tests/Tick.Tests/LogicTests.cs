@@ -20,14 +20,14 @@ namespace Tick.Tests
 	[Collection("GameDatabase")]
 	public class LogicTests
 	{
-		// The shipped data: 001_part/Resources, found above the test output or, failing that, above this source file.
+		// The shipped data: Client/Resources, found above the test output or, failing that, above this source file.
 		static string Resources([CallerFilePath] string sourceFile = "")
 		{
 			foreach (string start in new[] { AppContext.BaseDirectory, Path.GetDirectoryName(sourceFile) })
 				for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-					if (Directory.Exists(Path.Combine(dir.FullName, "001_part", "Resources", "Stats")))
-						return Path.Combine(dir.FullName, "001_part", "Resources");
-			throw new DirectoryNotFoundException("001_part/Resources");
+					if (Directory.Exists(Path.Combine(dir.FullName, "Client", "Resources", "Stats")))
+						return Path.Combine(dir.FullName, "Client", "Resources");
+			throw new DirectoryNotFoundException("Client/Resources");
 		}
 
 		// Loads what MockWebsocketBehaviour loads for its match (an offline game loads the same for its map), into fresh databases.
