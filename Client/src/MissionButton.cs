@@ -61,8 +61,8 @@ public class MissionButton : MonoBehaviour {
     // A completed mission is never shown locked, even if prerequisites are unmet.
     if (!data.Completed && data.UnmetPrereqs.Length > 0) {
       unlockFormat = kUnlockTextFormat;
-      // Picks the plural suffix: one unmet prerequisite gives "", two or more give "pluralSuffix".
-      pluralSuffix = (data.UnmetPrereqs.Length == 1) ? string.Empty : "pluralSuffix";
+      // Picks the plural suffix: one unmet prerequisite gives "", two or more give "s".
+      pluralSuffix = (data.UnmetPrereqs.Length == 1) ? string.Empty : "s";
       unlockString = string.Join(", ", data.UnmetPrereqs);
     }
     // Locked exactly when the unlock format was set above.
