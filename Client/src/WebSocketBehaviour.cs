@@ -259,25 +259,26 @@ public class WebSocketBehaviour : MonoBehaviour
 			yield return StartCoroutine(GameSocket.GetIpAddress());
 
 		// Keep going until we're connected.
-		bool hostChanged = _socket != null && _socket.Url.AbsoluteUri != _url;
-		while (hostChanged || _socket == null || _socket.ReadyState != WsState.OPEN)
+		while (_socket == null || _socket.Url.AbsoluteUri != _url || _socket.ReadyState != WsState.OPEN)
 		{
-			hostChanged = false;
+			if (_socket != null)
+				_socket.Close();
+
 			// Flags are cleared after the previous socket is closed and before the new attempt
 			// starts, so an event raised before this point by the previous socket is dropped.
+			_didOpenEventOccur = false;
+			_didErrorEventOccur = false;
+			_didCloseEventOccur = false;
+			_didReceivePong = false;
+
 			if (_socket == null || _socket.Url.AbsoluteUri != _url)
 			{
 				// A new socket is built on the first pass or when the target URL has changed;
-				// otherwise the existing one is closed and reconnected.
-				if (_socket != null)
-					_socket.Close();
-				ResetEventFlags();
+				// otherwise the existing one is reconnected.
 				_socket = new WebSocket(_url, GameSocket.IpAddress, HandleSocketOpen, HandleSocketMessage, HandleSocketError, HandleSocketClose, new string[0]);
 			}
 			else
 			{
-				_socket.Close();
-				ResetEventFlags();
 				_socket.Connect();
 			}
 
@@ -297,14 +298,6 @@ public class WebSocketBehaviour : MonoBehaviour
 		}
 
 		_isAttemptingConnection = false;
-	}
-
-	private void ResetEventFlags()
-	{
-		_didOpenEventOccur = false;
-		_didErrorEventOccur = false;
-		_didCloseEventOccur = false;
-		_didReceivePong = false;
 	}
 
 	#endregion
