@@ -199,7 +199,6 @@ public class ChestPage : OverlayPage
     // the next one starts.
     if (_gemIndex < _gems.Count - 1)
     {
-      StopCoroutine("ShowGem");
       StartCoroutine("ShowGem");
     }
     else if (SceneManager.CurrentScene == SceneManager.Scene.MainGame)
