@@ -57,18 +57,23 @@ namespace TickLogic
             }
         }
 
+        protected override void Deactivate(Tile target)
+        {
+            base.Deactivate(target);
+
+            // A cleared mine stops listening to its neighbours, so it cannot lock on later. A mine
+            // that goes off as it is placed is cleared before its neighbours are known.
+            if (_adjacentTiles != null)
+            {
+                foreach (Tile tile in _adjacentTiles)
+                {
+                    tile.OccupyingUnitUpdated -= HandleOccupyingUnitUpdated;
+                }
+            }
+        }
+
         private void HandleOccupyingUnitUpdated(Tile tile)
         {
-            // A mine cleared after arming stops listening and does not lock on.
-            if (!_isActive)
-            {
-                foreach (Tile adjacent in _adjacentTiles)
-                {
-                    adjacent.OccupyingUnitUpdated -= HandleOccupyingUnitUpdated;
-                }
-                return;
-            }
-
             if (tile.OccupyingUnit != null)
             {
                 StartCoroutine(LockOn());
