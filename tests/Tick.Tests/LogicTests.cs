@@ -199,10 +199,10 @@ namespace Tick.Tests
 			Assert.Contains(output, u => u.type == OutgoingGameUpdate.Type.AbilityFinished && u.AbilityFinished.UnitId == 1 && u.AbilityFinished.AbilityIndex == 1);
 		}
 
-		static Game StartMatch(SingleThreadedGameQueue queue, ref float time)
+		static Game StartMatch(ref float time)
 		{
 			LoadShippedData();
-			Game game = CreateMatch(queue, 100);
+			Game game = CreateMatch(new SingleThreadedGameQueue(), 100);
 			while (!game.Running)
 				game.Step(time += 0.05f);
 			return game;
@@ -212,7 +212,7 @@ namespace Tick.Tests
 		public void AnUnlimitedEffectWithoutRepeatsIsAppliedOnce()
 		{
 			float time = 0;
-			Game game = StartMatch(new SingleThreadedGameQueue(), ref time);
+			Game game = StartMatch(ref time);
 			// As a tile's or a dying unit's effects are applied: impassableeffect lasts until cleared (-1) and has no count.
 			TickLogic.Effect impassable = TickLogic.Effect.CreateInstance(game, null, null, "impassableeffect");
 			int applied = 0;
@@ -227,7 +227,7 @@ namespace Tick.Tests
 		public void GameTimeResumesWhereEachPauseStopped()
 		{
 			float time = 0;
-			Game game = StartMatch(new SingleThreadedGameQueue(), ref time);
+			Game game = StartMatch(ref time);
 			for (int pause = 0; pause < 2; pause++)
 			{
 				game.Step(time += 1);
