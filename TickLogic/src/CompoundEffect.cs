@@ -108,6 +108,11 @@ namespace TickLogic
             Tile targetTile,
             bool recursive)
 		{
+            if (recursive)
+            {
+                base.EffectStatsToApply(result, map, sourceUnit, sourceTile, targetTile, recursive);
+            }
+
             foreach (string effectName in effectNames)
             {
                 EffectStats childEffectStats = GameDatabase.Instance.SerializedDataWithName<EffectStats>(effectName);
@@ -118,11 +123,9 @@ namespace TickLogic
                     // that failed.
                     return;
                 }
-                if (recursive)
+                if (sourceUnit != null && !sourceUnit.IsDead && sourceTile == null)
                 {
-                    // The base results are added again for every child name, so N children produce
-                    // N copies of them.
-                    base.EffectStatsToApply(result, map, sourceUnit, sourceTile, targetTile, recursive);
+                    sourceTile = sourceUnit.Tile;
                 }
 
                 Tile center = targetTile;
@@ -135,13 +138,6 @@ namespace TickLogic
                     case ApplyTarget.Self:
                         center = sourceTile;
                         break;
-                }
-                
-                // This fallback is placed after center is chosen, so with Self and a null
-                // sourceTile the center stays null and no tiles are added.
-                if (sourceUnit != null && !sourceUnit.IsDead && sourceTile == null)
-                {
-                    sourceTile = sourceUnit.Tile;
                 }
                 
                 // Offsets are defined facing one way and are rotated toward the direction from

@@ -224,6 +224,26 @@ namespace Tick.Tests
 		}
 
 		[Fact]
+		public void ACompoundEffectAroundItsSourceUnitListsItselfOnceAndItsChildrenBesideIt()
+		{
+			float time = 0;
+			Game game = StartMatch(ref time);
+			TickLogic.Unit squire = game.Players[0].Units.First(u => u.Name == "squire");
+			var compound = new CompoundEffectStats
+			{
+				Target = CompoundEffectStats.ApplyTarget.Self, effectNames = new[] { "wilder_hit", "impassableeffect" },
+				TileOffsets = new[] { new Vector2i(0, 1), new Vector2i(1, 0), new Vector2i(-1, 0), new Vector2i(0, -1) },
+				Targetability = new Targetability { ThisTargetType = Targetability.TargetType.Tile, CanTargetEmptyTile = true }
+			};
+			// As a landmine or the AI asks: the source unit, no source tile.
+			var result = new List<Pair<TickLogic.Tile, EffectStats>>();
+			compound.EffectStatsToApply(result, game.Map, squire, null, squire.Tile, true);
+
+			Assert.Single(result, pair => pair.Second == compound);
+			Assert.Contains(result, pair => pair.Second.TickObjectName == "wilder_hit" && Vector2i.ManhattanDistance(pair.First.Position, squire.TilePosition) == 1);
+		}
+
+		[Fact]
 		public void GameTimeResumesWhereEachPauseStopped()
 		{
 			float time = 0;
