@@ -93,6 +93,7 @@ public class EquipTabGemTileGridSlot : EquipTabGemSlot
 	
 	public void Lock(int requiredLevel)
 	{
+		gameObject.SetActive(true);
 		_locked = true;
 		_sprite.spriteName = kLockedSpriteName;
 
@@ -104,6 +105,7 @@ public class EquipTabGemTileGridSlot : EquipTabGemSlot
 	
 	public void Unlock()
 	{
+		gameObject.SetActive(true);
 		_locked = false;
 		_sprite.spriteName = kNormalSpriteName;
 		
